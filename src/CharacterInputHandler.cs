@@ -1,0 +1,25 @@
+using Fusion;
+using UnityEngine;
+
+public enum Actions
+{
+    MOVE_UP,
+    MOVE_DOWN,
+    MOVE_LEFT,
+    MOVE_RIGHT,
+    INTERACT,
+    CONFIRM
+}
+
+/// <summary>
+/// Fusion carries this struct as the per-tick input each player sends, so its fields make up the
+/// networked payload.
+/// </summary>
+public struct NetworkInputData:INetworkInput
+{
+    public bool moveUp;
+    public bool moveLeft;
+    public bool moveDown;
+    public bool moveRight;
+    public float jump;
+}

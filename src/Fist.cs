@@ -1,0 +1,32 @@
+using UnityEngine;
+
+public class Fist : MonoBehaviour
+{
+    private Harmful equippedWeapon;
+    private Harmful fist;
+    private Control input;
+    public Harmful toGrab;
+    // Start is called once before the first execution of Update after the MonoBehaviour is created
+    private void Start()
+    {
+        input = FindAnyObjectByType<Control>();
+        fist = GetComponent<Harmful>();
+        // The bare fist counts as the equipped weapon until another is taken.
+        equippedWeapon = fist;
+    }
+
+    private void Update()
+    {
+    }
+
+    private void GrabWeapon()
+    {
+        // Disables the current weapon while a new one is held and re-enables it on drop.
+        equippedWeapon.enabled = false;
+    }
+
+    private void DropWeapon()
+    {
+        equippedWeapon.enabled = true;
+    }
+}
