@@ -1,16 +1,6 @@
 using Fusion;
 using UnityEngine;
 
-public enum Actions
-{
-    MOVE_UP,
-    MOVE_DOWN,
-    MOVE_LEFT,
-    MOVE_RIGHT,
-    INTERACT,
-    CONFIRM
-}
-
 /// <summary>
 /// Fusion carries this struct as the per-tick input each player sends, so its fields make up the
 /// networked payload.

@@ -34,7 +34,7 @@ public class Ingredient : NetworkBehaviour
 
             // Cuisson valide pour viande, poisson, patate en cuisson
             bool cuissonValide = planche.CompareTag("CaisseCuisson") &&
-                                 (ingredientManagerSteak.ingredientType == IngredientType.Viande ||
+                                 (ingredientManagerSteak.ingredientType == IngredientType.Steak ||
                                   ingredientManagerSteak.ingredientType == IngredientType.Poisson ||
                                   ingredientManagerSteak.ingredientType == IngredientType.Patate) &&
                                  ingredientManagerSteak.isCut &&

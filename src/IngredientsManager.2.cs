@@ -19,52 +19,52 @@ public class IngredientsManager : NetworkBehaviour
     public float cutDuration = 5f;
 
     [Networked]
-    private bool isTimerActive { get; set; }
+    public bool isTimerActive { get; set; }
 
     [Networked]
-    private bool isCooked { get; set; }
+    public bool isCooked { get; set; }
 
     [Networked]
-    private bool isBurned { get; set; }
+    public bool isBurned { get; set; }
 
     [Networked]
-    private float elapsedTime { get; set; }
+    public float elapsedTime { get; set; }
 
     [Networked]
-    private bool canBeCook { get; set; } = false;
+    public bool canBeCook { get; set; } = false;
 
     private float regrabProtectionTimer = 0f;
     private const float REGRAB_PROTECTION_DURATION = 10f;
 
     [Networked]
-    private NetworkObject CookingVFXInstance { get; set; }
+    public NetworkObject CookingVFXInstance { get; set; }
 
     [Networked]
-    private NetworkObject FireVFXInstance { get; set; }
+    public NetworkObject FireVFXInstance { get; set; }
 
     [Networked]
-    private NetworkObject ReadyVFXInstance { get; set; }
+    public NetworkObject ReadyVFXInstance { get; set; }
 
     public Transform cookingZone;
 
     [Header("Découpe")]
     [Networked]
-    private bool isCut { get; set; }
+    public bool isCut { get; set; }
 
     [Networked]
-    private bool canBeCut { get; set; }
+    public bool canBeCut { get; set; }
 
     public Transform cuttingZone;
 
     [Header("Synchronisation réseau")]
     [Networked]
-    private Vector3 NetworkedPosition { get; set; }
+    public Vector3 NetworkedPosition { get; set; }
 
     [Networked]
-    private Quaternion NetworkedRotation { get; set; }
+    public Quaternion NetworkedRotation { get; set; }
 
     [Networked]
-    private string CurrentTag { get; set; }
+    public string CurrentTag { get; set; }
 
     private Renderer ingredientRenderer;
 
@@ -100,13 +100,13 @@ public class IngredientsManager : NetworkBehaviour
     private bool VFXCuttingActive { get; set; }
 
     [Networked]
-    private bool VFXReadyActive { get; set; }
+    public bool VFXReadyActive { get; set; }
 
     [Networked]
-    private bool VFXCookActive { get; set; }
+    public bool VFXCookActive { get; set; }
 
     [Networked]
-    private bool VFXFireActive { get; set; }
+    public bool VFXFireActive { get; set; }
 
     [Networked]
     private bool PlayCutSound { get; set; } = false;
@@ -118,7 +118,7 @@ public class IngredientsManager : NetworkBehaviour
     private bool StopSounds { get; set; } = false;
 
     [Networked]
-    private PlayerRef HeldByPlayer { get; set; } = PlayerRef.None;
+    public PlayerRef HeldByPlayer { get; set; } = PlayerRef.None;
 
     private StudioEventEmitter cutSound;
 

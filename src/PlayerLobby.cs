@@ -21,7 +21,7 @@ public class PlayerLobby : NetworkBehaviour, INetworkRunnerCallbacks
     /// Five replicated slots of up to 16 characters each. Names beyond five entries are dropped,
     /// and unused slots stay empty and are filtered out when read.
     /// </summary>
-    [Networked, Capacity(5)] public NetworkArray<NetworkString<_16>> AllSkinNames => default;
+    [Networked, Capacity(5)] public NetworkArray<NetworkString<_16>> AllSkinNames { get; } = new NetworkArray<NetworkString<_16>>(5);
     private Control control;
     private SkinSelectionUI skinSelectionUI;
     /// <summary>

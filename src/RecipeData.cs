@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Recettes : ensemble d'ingrédients -> prefab du plat final, chargé depuis Resources/Plats.
+/// Salade {Salade}, SaladeTomate {Salade, Tomate}, SteakFrite {Steak, Patate}, FishnChips {Poisson, Patate}.
+/// </summary>
+public static class RecipeData
+{
+    private static Dictionary<List<IngredientType>, GameObject> recipes;
+
+    public static Dictionary<List<IngredientType>, GameObject> Recipes => recipes ??= new()
+    {
+        { new List<IngredientType> { IngredientType.Salade }, Resources.Load<GameObject>("Plats/Salade") },
+        { new List<IngredientType> { IngredientType.Salade, IngredientType.Tomate }, Resources.Load<GameObject>("Plats/SaladeTomate") },
+        { new List<IngredientType> { IngredientType.Steak, IngredientType.Patate }, Resources.Load<GameObject>("Plats/SteakFrite") },
+        { new List<IngredientType> { IngredientType.Poisson, IngredientType.Patate }, Resources.Load<GameObject>("Plats/FishnChips") },
+    };
+}
