@@ -26,7 +26,7 @@ namespace Game
             SceneManager.Register(4, "Options Menu", Scenes.Options);
             SceneManager.Register(5, "Commands", Scenes.CommandsScene);
             SceneManager.LoadScene(0);
-            Engine.RunFrames(1);
+            Engine.RunFrames(2);
         }
     }
 }

@@ -17,16 +17,29 @@ public class Fist : MonoBehaviour
 
     private void Update()
     {
+        // CONFIRM takes the weapon in reach, and drops the held one.
+        if (input.KeyDown(Actions.CONFIRM))
+        {
+            if (equippedWeapon != fist) DropWeapon();
+            else if (toGrab != null) GrabWeapon();
+        }
     }
 
     private void GrabWeapon()
     {
         // Disables the current weapon while a new one is held and re-enables it on drop.
         equippedWeapon.enabled = false;
+        equippedWeapon = toGrab;
+        toGrab.Equip(fist);
+        toGrab.transform.SetParent(transform);
+        toGrab.transform.localPosition = Vector3.zero;
     }
 
     private void DropWeapon()
     {
+        equippedWeapon.Unequip(false);
+        equippedWeapon.transform.SetParent(null);
+        equippedWeapon = fist;
         equippedWeapon.enabled = true;
     }
 }

@@ -31,6 +31,17 @@ public class PlateManager : NetworkBehaviour
         currentIngredients.Clear();
     }
 
+    private void Update()
+    {
+        // F valide la recette complète posée sur le poste et lance l'effet du plat prêt.
+        if (CanValidateRecipe && input != null && input.KeyDown(Actions.INTERACT))
+        {
+            vfxPlateReady.StartVFX();
+            StartCoroutine(StopVFXAfterDelay(2f));
+            RpcValidateRecipe(Object.Id, Runner.LocalPlayer);
+        }
+    }
+
     public void AddIngredient(IngredientsManager ingredient)
     {
         // Without a placed plate nothing is accepted, and the ingredient object stays in the

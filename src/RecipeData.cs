@@ -7,9 +7,7 @@ using UnityEngine;
 /// </summary>
 public static class RecipeData
 {
-    private static Dictionary<List<IngredientType>, GameObject> recipes;
-
-    public static Dictionary<List<IngredientType>, GameObject> Recipes => recipes ??= new()
+    public static Dictionary<List<IngredientType>, GameObject> Recipes => new()
     {
         { new List<IngredientType> { IngredientType.Salade }, Resources.Load<GameObject>("Plats/Salade") },
         { new List<IngredientType> { IngredientType.Salade, IngredientType.Tomate }, Resources.Load<GameObject>("Plats/SaladeTomate") },

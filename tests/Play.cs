@@ -1,0 +1,52 @@
+using System.Diagnostics;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>Starts the game as the start program does and types commands into it.</summary>
+    public static class Play
+    {
+        public const string Port = "27115";
+
+        /// <summary>Everything printed while the commands run, in this process.</summary>
+        public static string Run(params string[] commands)
+        {
+            Environment.SetEnvironmentVariable("GAME_PORT", Port);
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                Program.Boot();
+                foreach (var c in commands) Commands.Execute(c);
+            }
+            finally { Console.SetOut(console); }
+            return output.ToString();
+        }
+
+        /// <summary>The last screen printed in the output.</summary>
+        public static string LastScreen(string output) => output.Substring(output.LastIndexOf("> screen", StringComparison.Ordinal));
+
+        /// <summary>The line of the last screen that shows the named object.</summary>
+        public static string Line(string output, string name) =>
+            LastScreen(output).Split('\n').FirstOrDefault(l => l.TrimStart().StartsWith(name + " [")) ?? "";
+
+        /// <summary>A second machine: the start program in its own process, fed the given commands.</summary>
+        public static Process Start(string commands)
+        {
+            var info = new ProcessStartInfo("dotnet", typeof(Program).Assembly.Location)
+            {
+                RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
+            };
+            info.Environment["GAME_PORT"] = Port;
+            var p = Process.Start(info);
+            p.StandardInput.Write(commands);
+            p.StandardInput.Flush();
+            return p;
+        }
+    }
+}
