@@ -10,7 +10,17 @@ namespace Game.Tests
     /// <summary>Starts the game as the start program does and types commands into it.</summary>
     public static class Play
     {
-        public const string Port = "27115";
+        /// <summary>A loopback port free when the tests start, so another run on this machine doesn't answer.</summary>
+        public static readonly string Port = FreePort();
+
+        static string FreePort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port.ToString();
+        }
 
         /// <summary>Everything printed while the commands run, in this process.</summary>
         public static string Run(params string[] commands)
