@@ -24,6 +24,17 @@ namespace UnityEngine
         public void Invoke(string methodName, float time) => Engine.invokes.Add((this, methodName, Time.time + time));
         public void CancelInvoke(string methodName) => Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
         public bool IsInvoking(string methodName) => Engine.invokes.Any(i => i.owner == this && i.method == methodName);
+
+        /// <summary>A script that is its class's static Instance (a scene's manager) shows its public number fields, as the Inspector does.</summary>
+        internal override string Describe()
+        {
+            var type = GetType();
+            if (type.GetField("Instance", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)?.GetValue(null) != (object)this) return null;
+            var numbers = type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)
+                .Where(f => f.FieldType == typeof(int) || f.FieldType == typeof(float))
+                .Select(f => f.Name + "=" + string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.##}", f.GetValue(this))).ToList();
+            return numbers.Count == 0 ? null : type.Name + " " + string.Join(" ", numbers);
+        }
     }
 
     public static class Debug
