@@ -105,7 +105,7 @@ public class Grab : NetworkBehaviour
                 RpcSyncIsGrabbingForAll(false, Runner.LocalPlayer);
             }
 
-            if (isThrowKeyJustPressed && detectedCaisse == null && grabbedObj != null && !justGrabbed)
+            if (isThrowKeyJustPressed && raycastManager.detectedObject == null && grabbedObj != null && !justGrabbed)
             {
                 if (grabbedObj.CompareTag("FinalPlate"))
                 {
