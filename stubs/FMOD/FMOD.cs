@@ -50,7 +50,6 @@ namespace FMODUnity
 
         public void Play() => playing = true;
         public void Stop() => playing = false;
-        public bool IsPlaying() => playing;
         public void SetParameter(string name, float value, bool ignoreSeekSpeed = false) => parameters[name] = value;
         internal override string Describe() =>
             $"Emitter {EventReference.Path}{(playing ? " playing" : " stopped")}" + string.Concat(parameters.Select(p => $" {p.Key}={p.Value:0.##}"));

@@ -55,7 +55,6 @@ namespace Fusion
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class RpcAttribute : Attribute
     {
-        public RpcAttribute() { }
         public RpcAttribute(RpcSources sources, RpcTargets targets) { }
         public RpcChannel Channel { get; set; }
     }
@@ -79,9 +78,7 @@ namespace Fusion
         readonly T[] items;
         public NetworkArray(int length) { items = new T[length]; }
         public int Length => items?.Length ?? 0;
-        public T Get(int index) => items[index];
         public T Set(int index, T value) => items[index] = value;
-        public T this[int index] { get => items[index]; set => items[index] = value; }
         public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)(items ?? new T[0])).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

@@ -191,7 +191,6 @@ namespace UnityEngine
         public static float time;
         public static float deltaTime => Engine.Step;
         public static float fixedDeltaTime => Engine.Step;
-        public static int frameCount => Engine.frame;
     }
 
     public class YieldInstruction { }

@@ -19,11 +19,7 @@ namespace UnityEngine
             return co;
         }
 
-        public void StopCoroutine(Coroutine co) { if (co != null) { co.done = true; Engine.coroutines.Remove(co); } }
-        public void StopAllCoroutines() => Engine.coroutines.RemoveAll(c => c.owner == this);
         public void Invoke(string methodName, float time) => Engine.invokes.Add((this, methodName, Time.time + time));
-        public void CancelInvoke(string methodName) => Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
-        public bool IsInvoking(string methodName) => Engine.invokes.Any(i => i.owner == this && i.method == methodName);
 
         /// <summary>A script that is its class's static Instance (a scene's manager) shows its public number fields, as the Inspector does.</summary>
         internal override string Describe()

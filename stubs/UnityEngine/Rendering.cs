@@ -16,7 +16,6 @@ namespace UnityEngine
         public Material(string name) { this.name = name; }
         public Material(Material source) { name = source.name; foreach (var f in source.floats) floats[f.Key] = f.Value; }
         public void SetFloat(string property, float value) => floats[property] = value;
-        public float GetFloat(string property) => floats.TryGetValue(property, out var v) ? v : 0f;
         internal string Describe() => floats.Count == 0 ? name : name + " " + string.Join(" ", floats.Select(f => $"{f.Key}={f.Value:0.##}"));
     }
 
@@ -55,7 +54,6 @@ namespace UnityEngine
         readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         readonly List<string> triggers = new List<string>();
         public void SetBool(string name, bool value) => bools[name] = value;
-        public bool GetBool(string name) => bools.TryGetValue(name, out var v) && v;
         public void SetTrigger(string name) => triggers.Add(name);
         internal override string Describe() =>
             "Animator" + string.Concat(bools.Where(b => b.Value).Select(b => " " + b.Key)) + string.Concat(triggers.Select(t => " trigger:" + t));

@@ -10,7 +10,6 @@ namespace UnityEngine.SceneManagement
     {
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
-        public bool IsValid() => name != null;
     }
 
     public enum LoadSceneMode { Single, Additive }
@@ -43,7 +42,6 @@ namespace UnityEngine.SceneManagement
             pending = buildIndex;
         }
 
-        public static AsyncOperation LoadSceneAsync(string name) => LoadSceneAsync(IndexOf(name));
         public static AsyncOperation LoadSceneAsync(int buildIndex)
         {
             pendingOperation = new AsyncOperation();
