@@ -54,8 +54,8 @@ namespace Game
             cam.transform.rotation = Quaternion.Euler(50, 0, 0);
             Make.Add<Camera>(cam);
             Make.Add<StudioListener>(cam);
-            Make.Add<WallTransparencyRayCast>(cam, w => { w.rayOrigin = cam.transform; w.transparentMaterial = new Material("Transparent"); });
-            // The camera's ray runs along -X for 10 units at y = 10, z = -8: it crosses the west wall, never the east one.
+            // Each player's ray (WallTransparencyRayCast on the player prefab) runs along -X for 10 units from the player:
+            // it crosses the west wall while the player is south of z = -6 and east of it, never the east wall.
             Wall("Wall West", -6, 6, -8, 1, 12, 4);
             Wall("Wall East", 13, 3, 0, 1, 6, 20);
 
@@ -88,16 +88,21 @@ namespace Game
             Make.Set(Make.Add<WaterLeak>(Make.Obj("WaterLeak", null, -6, 2, -6)), "waterPrefab", puddle);
 
             var mop = Make.Obj("Mop", null, -8, 0.5f, 0, "Mop");
+            mop.transform.rotation = Quaternion.Euler(0, 0, 20); // leaning; it stands up straight when it returns to its spot
             Make.Add<Mop>(mop);
             Make.Body(mop);
             Make.Box(mop, 0.2f, 1, 0.2f);
             Make.Look(mop, "Mop mesh", "Mop material");
 
-            // No collider: the bottle comes to rest with its origin exactly on the floor (y = 0), where it breaks.
-            var bottle = Make.Obj("WineBottle", null, 8, 3, -6);
-            Make.Set(Make.Add<WineBottle>(bottle), "puddle", puddle);
-            Make.Body(bottle);
-            Make.Look(bottle, "WineBottle mesh", "WineBottle material");
+            // No collider: a bottle comes to rest with its origin exactly on the floor (y = 0), where it breaks.
+            // One breaks in the open; the other next to the mop, which mops its puddle up.
+            foreach (var (bx, bz) in new[] { (8f, -6f), (-8f, -1f) })
+            {
+                var bottle = Make.Obj("WineBottle", null, bx, 3, bz);
+                Make.Set(Make.Add<WineBottle>(bottle), "puddle", puddle);
+                Make.Body(bottle);
+                Make.Look(bottle, "WineBottle mesh", "WineBottle material");
+            }
 
             void Wall(string name, float x, float y, float z, float sx, float sy, float sz)
             {

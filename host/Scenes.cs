@@ -73,6 +73,7 @@ namespace Game
             });
             Make.Add<RaycastManager>(player);
             Make.Add<Harmable>(player);
+            Make.Add<WallTransparencyRayCast>(player, w => { w.rayOrigin = player.transform; w.transparentMaterial = new Material("Transparent"); });
             var skins = Make.Obj("Skins", player.transform);
             foreach (var skin in new[] { "Base", "Red Panda", "Raccon", "Platipus", "Axolot" })
             {
@@ -142,7 +143,7 @@ namespace Game
             Make.Add<PlayerController>(dummy);
             Make.Add<Harmable>(dummy);
 
-            var weapon = Make.Obj("Knife", null, 1.5f, 1, 0);
+            var weapon = Make.Obj("Knife", null, 1.3f, 1, 0); // its grab zone reaches the body, which cannot walk here
             Make.Look(weapon, "Knife mesh", "Knife material");
             Make.Sphere(weapon, 1f, true);
             Make.Box(weapon, 0.1f, 0.1f, 0.5f, true);

@@ -59,7 +59,7 @@ namespace UnityEngine
         static T Find<T>(string name) where T : Component =>
             Engine.LiveComponents(typeof(T)).Cast<T>().FirstOrDefault(c => c.name == name);
 
-        /// <summary>What is shown: the scene, then every active object with its tag, position and components.</summary>
+        /// <summary>What is shown: the scene, then every active object with its tag, position, components, and rotation and scale when not the default.</summary>
         public static string Screen()
         {
             var sb = new StringBuilder();
@@ -75,6 +75,8 @@ namespace UnityEngine
             var parts = t.gameObject.components.Where(c => !c.destroyed).Select(c => c.Describe()).Where(d => d != null);
             sb.Append(new string(' ', depth * 2)).Append(t.name).Append(" [").Append(t.gameObject.tag).Append("] ").Append(t.position);
             foreach (var p in parts) sb.Append(" | ").Append(p);
+            if (t.rotation != Quaternion.identity) sb.Append(" | rotation ").Append(t.rotation.eulerAngles);
+            if (t.localScale != Vector3.one) sb.Append(" | scale ").Append(t.localScale);
             sb.AppendLine();
             foreach (Transform c in t) if (c.gameObject.activeSelf) Print(c, depth + 1, sb);
         }
