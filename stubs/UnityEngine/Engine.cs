@@ -152,7 +152,7 @@ namespace UnityEngine
         {
             foreach (var go in objects.Where(g => g.transform.parent == null).ToList()) DestroyNow(go);
             objects.Clear(); components.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear();
-            frame = 0; Time.time = 0; QuitRequested = false; NetworkStep = null; Random.InitState(0);
+            frame = 0; Time.time = 0; QuitRequested = false; NetworkStep = null;
             Input.Reset();
             Physics.Reset();
             Random.InitState(0);
