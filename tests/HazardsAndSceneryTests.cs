@@ -15,9 +15,9 @@ namespace Game.Tests
         static string[] Solo(params string[] commands) => Run(new[] { "click Solo", "wait 2" }.Concat(commands).ToArray());
         static string[] Every(float seconds, int count) =>
             Enumerable.Repeat(new[] { "wait " + seconds.ToString(Inv), "screen" }, count).SelectMany(c => c).ToArray();
-        static string[] Screens(string output) => output.Split("> screen").Skip(1).ToArray();
-        static string[] Lines(string screen, string name) => screen.Split('\n').Where(l => l.TrimStart().StartsWith(name + " [")).ToArray();
-        static string Line(string screen, string name) => Lines(screen, name).FirstOrDefault() ?? "";
+        static string[] Screens(string output) => Play.Screens(output);
+        static string[] Lines(string screen, string name) => Play.Lines(screen, name);
+        static string Line(string screen, string name) => Play.Line(screen, name);
 
         static float[] Floats(Match m) => m.Groups.Cast<Group>().Skip(1).Select(g => float.Parse(g.Value, Inv)).ToArray();
         /// <summary>The vector after the label: the position by default, or after "v=", "| scale ".</summary>

@@ -7,15 +7,9 @@ namespace Game.Tests
     /// <summary>Issue 4: menu, lobby and match start, driven from the start program's typed commands.</summary>
     public class MenuLobbyTests
     {
-        /// <summary>Each screen printed in the output, in order.</summary>
-        static string[] Screens(string output) => output.Split("> screen").Skip(1).ToArray();
-
-        /// <summary>The line of a screen that shows the named object, or "".</summary>
-        static string Line(string screen, string name) =>
-            screen.Split('\n').FirstOrDefault(l => l.TrimStart().StartsWith(name + " [")) ?? "";
-
-        static string[] Lines(string screen, string name) =>
-            screen.Split('\n').Where(l => l.TrimStart().StartsWith(name + " [")).ToArray();
+        static string[] Screens(string output) => Play.Screens(output);
+        static string Line(string screen, string name) => Play.Line(screen, name);
+        static string[] Lines(string screen, string name) => Play.Lines(screen, name);
 
         /// <summary>Names of the active children of the first "Skins" object shown (only active objects are printed).</summary>
         static string[] Skins(string screen)

@@ -41,9 +41,15 @@ namespace Game.Tests
         /// <summary>The last screen printed in the output.</summary>
         public static string LastScreen(string output) => output.Substring(output.LastIndexOf("> screen", StringComparison.Ordinal));
 
-        /// <summary>The line of the last screen that shows the named object.</summary>
-        public static string Line(string output, string name) =>
-            LastScreen(output).Split('\n').FirstOrDefault(l => l.TrimStart().StartsWith(name + " [")) ?? "";
+        /// <summary>Each screen printed in the output, in order.</summary>
+        public static string[] Screens(string output) => output.Split("> screen").Skip(1).ToArray();
+
+        /// <summary>The lines of a screen that show the named object.</summary>
+        public static string[] Lines(string screen, string name) =>
+            screen.Split('\n').Where(l => l.TrimStart().StartsWith(name + " [")).ToArray();
+
+        /// <summary>The first line of a screen that shows the named object, or "".</summary>
+        public static string Line(string screen, string name) => Lines(screen, name).FirstOrDefault() ?? "";
 
         /// <summary>A second machine: the start program in its own process, fed the given commands.</summary>
         public static Process Start(string commands)

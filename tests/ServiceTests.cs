@@ -49,8 +49,7 @@ namespace Game.Tests
         static float Number(string line, string field) =>
             float.Parse(Regex.Match(line, field + @"[= ](-?[\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture);
 
-        /// <summary>Each screen printed, in order.</summary>
-        static string[] Screens(string output) => output.Split("> screen\n").Skip(1).ToArray();
+        static string[] Screens(string output) => Play.Screens(output);
 
         /// <summary>The line of the named object in a screen and the lines of its children under it.</summary>
         static string Block(string screen, string name)
