@@ -59,8 +59,7 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             GameObject root = CloneObject(source, map);
             foreach (var pair in map.ToList())
-                if (pair.Key is Component sc && !(sc is Transform) || pair.Key is Transform)
-                    CopyFields(pair.Key, pair.Value, map);
+                if (pair.Key is Component) CopyFields(pair.Key, pair.Value, map);
             root.name = source.name + "(Clone)";
             if (parent != null) root.transform.SetParent(parent, false);
             if (position.HasValue) root.transform.position = position.Value;
