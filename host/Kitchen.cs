@@ -95,8 +95,8 @@ namespace Game
             Make.Look(mop, "Mop mesh", "Mop material");
 
             // No collider: a bottle comes to rest with its origin exactly on the floor (y = 0), where it breaks.
-            // One breaks in the open; the other next to the mop, which mops its puddle up.
-            foreach (var (bx, bz) in new[] { (8f, -6f), (-8f, -1f) })
+            // One breaks in the open; the other 4 south of the mop, where the mop can be pushed onto its puddle.
+            foreach (var (bx, bz) in new[] { (8f, -6f), (-8f, -4f) })
             {
                 var bottle = Make.Obj("WineBottle", null, bx, 3, bz);
                 Make.Set(Make.Add<WineBottle>(bottle), "puddle", puddle);
@@ -201,6 +201,8 @@ namespace Game
             Make.Add<NetworkObject>(root);
             var kitchen = root.transform;
 
+            // The stations that hold food stand 3 apart: Grab takes a station's cooked food or dish within 2 of its SpawnPosition.
+            Crate(kitchen, "CaissePoubelle", -12);
             Crate(kitchen, "CaisseSteak", -10);
             Crate(kitchen, "CaisseTomate", -8);
             Crate(kitchen, "CaissePatate", -6);
@@ -209,13 +211,12 @@ namespace Game
             var cutting = Crate(kitchen, "CaisseDecoupe", 0);
             Make.Add<Ingredient>(cutting);
             Make.Add<CamFacer>(Icon(cutting, "Icon Decoupe"));
-            Cooker(kitchen, "CaisseCuisson", 2);
-            Cooker(kitchen, "CaisseFriture", 4);
-            var recipes = Recipes(kitchen, 6);
+            Cooker(kitchen, "CaisseCuisson", 3);
+            Cooker(kitchen, "CaisseFriture", 6);
+            var recipes = Recipes(kitchen, 9);
             Make.Add<FaceTargetUI>(Icon(recipes, "Icon Recettes"), f => { f.target = kitchen; f.mode = FaceTargetUI.FaceMode.FaceObject; });
-            var plates = Crate(kitchen, "CaisseAssiette", 8);
+            var plates = Crate(kitchen, "CaisseAssiette", 11);
             Make.Add<PlateSpawner>(plates, p => p.platePrefab = Plate("Assiette", "Assiette"));
-            Crate(kitchen, "CaissePoubelle", 10);
 
             var table1 = Table(kitchen, "Table 1", -4);
             Client(kitchen, table1, 1, -1, false, dishes);

@@ -25,21 +25,23 @@ namespace Game.Tests
         static float ScaleX(string line) => line.Contains("| scale ") ? Vec(line, "| scale ")[0] : 1;
 
         [Fact]
-        public void Puddles_WineBottlesBreakIntoPuddlesThatGrowAndTheMopCleansOneAway()
+        public void Puddles_WineBottlesBreakIntoPuddlesThatGrow_AndTheMopPushedOntoOneCleansItAway()
         {
-            // One bottle falls at (8, 3, -6) in the open, the other at (-8, 3, -1) next to the mop at (-8, 0.5, 0).
-            var s = Run(ToBuild.Take(3).Concat(Every(0.25f, 16)).ToArray());
+            // One bottle falls at (8, 3, -6) in the open, the other at (-8, 3, -4), south of the mop at (-8, 0.5, 0).
+            // Then the player walks west past the mop's north side to x = -8 and pushes it south onto that puddle.
+            var push = new[] { "hold A 1.6", "hold S 0.5", "screen", "wait 0.5", "screen", "wait 1", "screen" };
+            var s = Run(ToBuild.Take(3).Concat(Every(0.25f, 16)).Concat(push).ToArray());
             List<string> At(string p) => s.Select(x => Lines(x, "Puddle(Clone)").FirstOrDefault(l => l.Contains(p))).ToList();
-            List<string> open = At("(8.00, 0.15, -6.00)"), mopped = At("(-8.00, 0.15, -1.00)");
+            List<string> open = At("(8.00, 0.15, -6.00)"), mopped = At("(-8.00, 0.15, -4.00)");
             int first = open.FindIndex(l => l != null);
             Assert.Equal(2, Lines(s[first - 1], "WineBottle").Length);
             Assert.Empty(Lines(s[first], "WineBottle"));
             var grows = open.Skip(first).Select(ScaleX).ToList();
             Assert.True(grows[0] < 2 && grows.Last() == 2);
             Assert.Equal(grows.OrderBy(x => x), grows);
-            var cleaned = mopped.Skip(first).TakeWhile(l => l != null).Select(ScaleX).ToList();
-            int peak = cleaned.IndexOf(cleaned.Max());
-            Assert.True(cleaned.Max() < 2 && peak < cleaned.Count - 1, "mopped before full size, then shrinks");
+            Assert.Equal(new[] { -8f, 0.5f, -2.5f }, Vec(Line(s[^3], "Mop")));
+            Assert.Equal(2, ScaleX(mopped[^3]));
+            Assert.True(ScaleX(mopped[^2]) < 2, "shrinks once the mop is on it");
             Assert.Null(mopped.Last());
         }
 
@@ -71,6 +73,17 @@ namespace Game.Tests
             // The mop rests leaning at (-8, 0.5, 0) from the start; at 30 s it is put back on its spot, upright.
             var s = Build("wait 26.5", "screen", "wait 2", "screen");
             Assert.Matches(@"\(-8.00, 0.50, 0.00\).* rotation \(0.00, 0.00, 20.00\)", Line(s[0], "Mop"));
+            Assert.Matches(@"\(-8.00, 0.50, 0.00\)(?!.*rotation)", Line(s[1], "Mop"));
+        }
+
+        [Fact]
+        public void Mop_PushedOffTheFloorFallsAndComesBackToItsSpot()
+        {
+            // West along z = 0 the player pushes the mop past the floor's edge at x = -20; below y = -10 it is put back.
+            var s = Build("hold S 0.1", "hold A 3.8", "wait 0.5", "screen", "wait 1.5", "screen");
+            var mop = Vec(Line(s[0], "Mop"));
+            Assert.True(mop[0] < -20 && mop[1] < 0, "falling off the edge");
+            Assert.Equal(-19f, Vec(Line(s[0], "Player(Clone)"))[0]);
             Assert.Matches(@"\(-8.00, 0.50, 0.00\)(?!.*rotation)", Line(s[1], "Mop"));
         }
 
@@ -173,7 +186,7 @@ namespace Game.Tests
             // S 1.5 s takes the player to z = -7, where its ray along -X crosses Wall West; W 0.4 s brings it back out.
             var s = Build("screen", "hold S 1.5", "screen", "hold W 0.4", "screen");
             Assert.Matches(@"\n    Icon \[Untagged\] \(0.00, 2.50, 2.00\).* rotation \(323.13, 180.00, 0.00\)", s[0]); // to the camera (0, 10, -8)
-            Assert.Matches(@"\n    Icon \[Untagged\] \(6.00, 2.50, 2.00\).* rotation \(0.00, 251.57, 0.00\)", s[0]); // to the kitchen's origin, upright
+            Assert.Matches(@"\n    Icon \[Untagged\] \(9.00, 2.50, 2.00\).* rotation \(0.00, 257.47, 0.00\)", s[0]); // to the kitchen's origin, upright
             Assert.Contains("] (0.00, 5.00, -5.00)", Line(s[0], "Ambience")); // the listener (0, 10, -8) kept in (-5, 0, -5)..(5, 5, 5)
             Assert.Contains("material Wall material", Line(s[0], "Wall West"));
             Assert.Contains("material Transparent", Line(s[1], "Wall West"));

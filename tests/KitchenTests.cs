@@ -8,7 +8,7 @@ namespace Game.Tests
     public class KitchenTests
     {
         // The crates' x (all at z = 2); the host's player starts at x = 0 facing the cutting board.
-        const int Steak = -10, Tomate = -8, Patate = -6, Salade = -2, Decoupe = 0, Cuisson = 2, Friture = 4, Recettes = 6, Assiette = 8, Poubelle = 10;
+        const int Poubelle = -12, Steak = -10, Tomate = -8, Patate = -6, Salade = -2, Decoupe = 0, Cuisson = 3, Friture = 6, Recettes = 9, Assiette = 11;
 
         /// <summary>Typed commands from the kitchen on: E walks sideways to a crate's x, faces it and presses E.</summary>
         sealed class Cook
@@ -63,6 +63,14 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void W_StopsThePlayerInFrontOfACrate_WhereEStillWorks()
+        {
+            var s = new Cook().E(Steak).Do("hold D 2", "hold W 0.6", "press E", "wait 1", "screen").Screens();
+            Assert.StartsWith("(0.00, 1.00, 1.08)", At(Line(s[0], "Player(Clone)")));
+            Assert.NotEqual("", Line(s[0], "CuttingVFX(Clone)"));
+        }
+
+        [Fact]
         public void E_AwayFromCrates_LetsTheIngredientFall()
         {
             var s = new Cook().E(Steak).Do("hold S 0.2", "press E", "wait 1", "hold D 0.4", "screen").Screens();
@@ -109,7 +117,7 @@ namespace Game.Tests
         public void Cuisson_CooksACutSteak_ReadyIconAt30s_BurntAt60s()
         {
             var s = new Cook().E(Steak).E(Decoupe, 5.5).E(Cuisson).Do("screen", "wait 30", "screen", "wait 30", "screen").Screens();
-            Assert.Contains("[PlacedItem] (2.00, 1.60, 2.00)", Line(s[0], "Steak(Clone)"));
+            Assert.Contains("[PlacedItem] (3.00, 1.60, 2.00)", Line(s[0], "Steak(Clone)"));
             Assert.NotEqual("", Line(s[0], "CookingVFX(Clone)"));
             Assert.NotEqual("", Line(s[0], "Cook VFX"));
             Assert.Contains("alpha=0", Line(s[0], "CookIcon"));
@@ -128,9 +136,9 @@ namespace Game.Tests
         {
             var s = new Cook().E(Patate).E(Decoupe, 5.5).E(Friture).Do("wait 30", "screen").Screens();
             string potato = Line(s[0], "Patate(Clone)");
-            Assert.Contains("(4.00, 1.60, 2.00) | Rigidbody kinematic", potato);
+            Assert.Contains("(6.00, 1.60, 2.00) | Rigidbody kinematic", potato);
             Assert.Contains("material Frite cooked", potato);
-            Assert.Contains("alpha=1 | Image sprite=orange ready", Line(s[0], "CookIcon", "(4.00"));
+            Assert.Contains("alpha=1 | Image sprite=orange ready", Line(s[0], "CookIcon", "(6.00"));
         }
 
         [Fact]
@@ -143,11 +151,11 @@ namespace Game.Tests
             Held(s[1], "Steak(Clone)");
             Assert.Contains("mesh Steak cut", Line(s[1], "Steak(Clone)"));
             Assert.Equal("", Line(s[1], "CookingVFX(Clone)"));
-            Assert.Contains("[PlacedItem] (2.00, 1.60, 2.00)", Line(s[2], "Steak(Clone)"));
+            Assert.Contains("[PlacedItem] (3.00, 1.60, 2.00)", Line(s[2], "Steak(Clone)"));
             string potato = Line(s[2], "Patate(Clone)");
             Assert.Contains("mesh Patate cut", potato);
             Assert.DoesNotContain("PlacedItem", potato);
-            Assert.NotEqual("(2.00, 1.60, 2.00)", At(potato));
+            Assert.NotEqual("(3.00, 1.60, 2.00)", At(potato));
         }
 
         [Fact]
@@ -155,7 +163,7 @@ namespace Game.Tests
         {
             var s = new Cook().E(Steak).E(Decoupe, 5.5).E(Cuisson, 10).E(Cuisson).Do("screen", "wait 20")
                 .E(Cuisson).Do("hold S 0.2", "screen").Screens();
-            Assert.Contains("[PlacedItem] (2.00, 1.60, 2.00)", Line(s[0], "Steak(Clone)"));
+            Assert.Contains("[PlacedItem] (3.00, 1.60, 2.00)", Line(s[0], "Steak(Clone)"));
             Held(s[1], "Steak(Clone)");
             Assert.Contains("[Item]", Line(s[1], "Steak(Clone)"));
             Assert.Contains("mesh Steak cooked | material Steak cooked", Line(s[1], "Steak(Clone)"));
@@ -175,7 +183,7 @@ namespace Game.Tests
         {
             var s = new Cook().E(Assiette).E(Poubelle).Do("screen").Screens();
             Held(s[0], "Assiette(Clone)");
-            Assert.StartsWith("(10.00,", At(Line(s[0], "Assiette(Clone)")));
+            Assert.StartsWith("(-12.00,", At(Line(s[0], "Assiette(Clone)")));
         }
 
         [Fact]
@@ -184,7 +192,7 @@ namespace Game.Tests
             var s = new Cook().E(Assiette).Do("screen").E(Recettes).Do("screen").Screens();
             Held(s[0], "Assiette(Clone)");
             Assert.Contains("[Assiette]", Line(s[0], "Assiette(Clone)"));
-            Assert.StartsWith("    Assiette(Clone) [PlacedItem] (6.00, 1.60, 2.00)", Line(s[1], "Assiette(Clone)"));
+            Assert.StartsWith("    Assiette(Clone) [PlacedItem] (9.00, 1.60, 2.00)", Line(s[1], "Assiette(Clone)"));
             Assert.Contains("PutPlate playing", Line(s[1], "Put Plate Sound"));
         }
 
@@ -192,8 +200,8 @@ namespace Game.Tests
         public void Recettes_AddsAnIngredientSomeRecipeHolds_WithIconAndVisual()
         {
             var s = new Cook().E(Assiette).E(Recettes, 2.5).E(Tomate).E(Recettes).Do("screen").Screens();
-            Assert.Contains("sprite=Tomate", Line(s[0], "IngredientIcon(Clone)", "(6.00"));
-            Assert.Contains("[Untagged]", Line(s[0], "Tomate(Clone)", "(6.00, 1.70, 2.00)"));
+            Assert.Contains("sprite=Tomate", Line(s[0], "IngredientIcon(Clone)", "(9.00"));
+            Assert.Contains("[Untagged]", Line(s[0], "Tomate(Clone)", "(9.00, 1.70, 2.00)"));
             Assert.Equal(1, Count(s[0], "Tomate(Clone)"));
             Assert.Contains("PutIngredient playing", Line(s[0], "Put Ingredient Sound"));
         }
@@ -214,7 +222,7 @@ namespace Game.Tests
         public void F_ValidatesTheCompleteSetIntoItsDish_WhichEmptyHandsTake()
         {
             var s = SaladDish().Do("screen").E(Recettes, 1.5).Do("hold S 0.2", "screen").Screens();
-            Assert.StartsWith("    Salade(Clone) [FinalPlate] (6.00, 1.63, 2.00)", Line(s[0], "Salade(Clone)"));
+            Assert.StartsWith("    Salade(Clone) [FinalPlate] (9.00, 1.63, 2.00)", Line(s[0], "Salade(Clone)"));
             Assert.NotEqual("", Line(s[0], "PlateReadyVFX(Clone)"));
             Assert.Equal("", Line(s[0], "Assiette(Clone)"));
             Assert.Equal(0, Count(s[0], "IngredientIcon(Clone)"));
@@ -230,14 +238,14 @@ namespace Game.Tests
                 .E(Salade).E(Recettes).Do("press F", "wait 1", "screen").Screens();
             Assert.Equal(0, Count(s[0], "[FinalPlate]"));
             Assert.Contains("[PlacedItem]", Line(s[0], "Assiette(Clone)"));
-            Assert.Contains("[FinalPlate] (6.00, 1.63, 2.00)", Line(s[1], "SaladeTomate(Clone)"));
+            Assert.Contains("[FinalPlate] (9.00, 1.63, 2.00)", Line(s[1], "SaladeTomate(Clone)"));
             Assert.Equal(1, Count(s[1], "[FinalPlate]"));
         }
 
         [Fact]
         public void E_FacingACustomer_ServesTheDish()
         {
-            var s = SaladDish().E(Recettes).Do("screen", "hold A 1.8", "hold S 0.6", "press E", "wait 1", "screen").Screens();
+            var s = SaladDish().E(Recettes).Do("screen", "hold A 2.4", "hold S 0.6", "press E", "wait 1", "screen").Screens();
             Assert.NotEqual("", Line(s[0], "Order", "(-4.00"));
             string dish = Line(s[1], "Salade(Clone)");
             Assert.StartsWith("Salade(Clone) [PlacedItem] (-4.00,", dish);

@@ -15,7 +15,7 @@ namespace Game.Tests
             ["Salade"] = new[] { -2f }, ["SaladeTomate"] = new[] { -2f, -8f },
             ["SteakFrite"] = new[] { -10f, -6f }, ["FishnChips"] = new[] { -4f, -6f },
         };
-        const float Recettes = 6, Assiette = 8;
+        const float Recettes = 9, Assiette = 11;
 
         static string Walk(float from, float to) =>
             string.Format(CultureInfo.InvariantCulture, "hold {0} {1}", to > from ? "D" : "A", Math.Abs(to - from) / 5);

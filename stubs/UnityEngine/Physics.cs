@@ -1,6 +1,7 @@
 // Stand-in for Unity's physics, kept plain: rigidbodies integrate velocity and gravity and come to rest on top
-// of a solid BoxCollider under them; sphere and box colliders (boxes axis-aligned); overlap and ray queries;
-// OnTriggerEnter / OnTriggerExit. No joints and no collision response.
+// of a solid BoxCollider under them; a body's solid collider is stopped sideways by a static or kinematic solid
+// box and pushes a free body it runs into; sphere and box colliders (boxes axis-aligned); overlap and ray
+// queries; OnTriggerEnter / OnTriggerExit. No joints.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -97,6 +98,7 @@ namespace UnityEngine
                 if (rb.useGravity) rb.linearVelocity.y += gravity * dt;
                 Vector3 pos = rb.transform.position, next = pos + rb.linearVelocity * dt;
                 Collider own = OwnColliders(rb).FirstOrDefault(c => !c.isTrigger);
+                if (own != null) next = Collide(rb, own, pos, next, solids);
                 float below = own == null ? 0 : pos.y - (own.WorldCenter.y - own.HalfExtents.y);
                 foreach (var box in solids)
                 {
@@ -115,6 +117,36 @@ namespace UnityEngine
                 rb.transform.position = next;
             }
             UpdateTriggers();
+        }
+
+        /// <summary>Stops the sideways move, axis by axis, where it would enter a static or kinematic solid box it is
+        /// not already in; a free body in the way takes the mover's horizontal velocity.</summary>
+        static Vector3 Collide(Rigidbody rb, Collider own, Vector3 pos, Vector3 next, List<BoxCollider> solids)
+        {
+            Vector3 from = own.WorldCenter, h = own.HalfExtents, moved = pos;
+            var others = solids.Where(b => !b.transform.IsChildOf(rb.transform) && !Inside(from, h, b)).ToList();
+            for (int axis = 0; axis < 3; axis += 2)
+            {
+                if (axis == 0) moved.x = next.x; else moved.z = next.z;
+                bool blocked = false;
+                foreach (var box in others.Where(b => Inside(from + (moved - pos), h, b)))
+                {
+                    Rigidbody other = box.attachedRigidbody;
+                    if (other == null || other.isKinematic) blocked = true;
+                    else { other.linearVelocity.x = rb.linearVelocity.x; other.linearVelocity.z = rb.linearVelocity.z; }
+                }
+                if (!blocked) continue;
+                if (axis == 0) { moved.x = pos.x; rb.linearVelocity.x = 0; }
+                else { moved.z = pos.z; rb.linearVelocity.z = 0; }
+            }
+            return new Vector3(moved.x, next.y, moved.z);
+        }
+
+        /// <summary>Whether a box at this center overlaps the solid box by more than a touch.</summary>
+        static bool Inside(Vector3 center, Vector3 half, BoxCollider box)
+        {
+            Vector3 d = center - box.WorldCenter, h = half + box.HalfExtents - Vector3.one * 0.01f;
+            return Math.Abs(d.x) < h.x && Math.Abs(d.y) < h.y && Math.Abs(d.z) < h.z;
         }
 
         static Collider[] OwnColliders(Rigidbody rb) => rb.gameObject.components.OfType<Collider>().Where(c => c.Live).ToArray();
