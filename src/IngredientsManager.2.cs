@@ -349,6 +349,11 @@ public class IngredientsManager : NetworkBehaviour
 
     public override void FixedUpdateNetwork()
     {
+        // Every peer stops, then plays, the emitters its sound flags ask for; the flags are then cleared.
+        if (StopSounds) { cutSound?.Stop(); cookSound?.Stop(); }
+        if (PlayCutSound) cutSound?.Play();
+        if (PlayCookSound) cookSound?.Play();
+        PlayCutSound = PlayCookSound = StopSounds = false;
         if (HasStateAuthority)
         {
             if (isTimerActive)

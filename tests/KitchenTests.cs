@@ -89,8 +89,10 @@ namespace Game.Tests
             var s = new Cook().E(Steak).E(Decoupe).Do("screen", "hold D 0.4", "wait 4", "screen", "hold D 0.4", "screen").Screens();
             Assert.Contains("mesh Steak mesh", Line(s[0], "Steak(Clone)"));
             Assert.NotEqual("", Line(s[0], "CuttingVFX(Clone)"));
+            Assert.Contains("Cut playing", Line(s[0], "Cut Sound"));
             Assert.Contains("mesh Steak cut", Line(s[1], "Steak(Clone)"));
             Assert.Equal("", Line(s[1], "CuttingVFX(Clone)"));
+            Assert.Contains("Cut stopped", Line(s[1], "Cut Sound"));
             Assert.StartsWith("(0.00,", At(Line(s[1], "Player(Clone)")));
             Assert.StartsWith("(2.00,", At(Line(s[2], "Player(Clone)")));
             Held(s[2], "Steak(Clone)");
@@ -156,7 +158,9 @@ namespace Game.Tests
             var s = new Cook().E(Steak).E(Decoupe, 5.5).E(Cuisson, 10).E(Cuisson).Do("screen", "wait 20")
                 .E(Cuisson).Do("hold S 0.2", "screen").Screens();
             Assert.Contains("[PlacedItem] (2.00, 1.60, 2.00)", Line(s[0], "Steak(Clone)"));
+            Assert.Contains("Cook playing", Line(s[0], "Cook Sound"));
             Held(s[1], "Steak(Clone)");
+            Assert.Equal(0, Count(s[1], "Cook playing"));
             Assert.Contains("[Item]", Line(s[1], "Steak(Clone)"));
             Assert.Contains("mesh Steak cooked | material Steak cooked", Line(s[1], "Steak(Clone)"));
             Assert.Contains("alpha=0", Line(s[1], "CookIcon"));
