@@ -97,8 +97,10 @@ namespace Game.Tests
             var s = new Cook().E(Steak).E(Decoupe).Do("screen", "hold D 0.4", "wait 4", "screen", "hold D 0.4", "screen").Screens();
             Assert.Contains("mesh Steak mesh", Line(s[0], "Steak(Clone)"));
             Assert.NotEqual("", Line(s[0], "CuttingVFX(Clone)"));
+            Assert.Contains("Cut playing", Line(s[0], "Cut Sound"));
             Assert.Contains("mesh Steak cut", Line(s[1], "Steak(Clone)"));
             Assert.Equal("", Line(s[1], "CuttingVFX(Clone)"));
+            Assert.Contains("Cut stopped", Line(s[1], "Cut Sound"));
             Assert.StartsWith("(0.00,", At(Line(s[1], "Player(Clone)")));
             Assert.StartsWith("(2.00,", At(Line(s[2], "Player(Clone)")));
             Held(s[2], "Steak(Clone)");
@@ -159,15 +161,21 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CookingStation_GivesCookedFoodBackToEmptyHands_NotBefore()
+        public void CookingStations_GiveTheirOwnCookedFoodBackToEmptyHands_NotBefore()
         {
-            var s = new Cook().E(Steak).E(Decoupe, 5.5).E(Cuisson, 10).E(Cuisson).Do("screen", "wait 20")
+            // A steak on the cooker, then a potato on the fryer: with both cooked, each station gives back its own.
+            var s = new Cook().E(Steak).E(Decoupe, 5.5).E(Cuisson, 10).E(Cuisson).Do("screen")
+                .E(Patate).E(Decoupe, 5.5).E(Friture, 30).E(Friture).Do("hold S 0.2", "screen", "press E", "wait 1")
                 .E(Cuisson).Do("hold S 0.2", "screen").Screens();
             Assert.Contains("[PlacedItem] (3.00, 1.60, 2.00)", Line(s[0], "Steak(Clone)"));
-            Held(s[1], "Steak(Clone)");
-            Assert.Contains("[Item]", Line(s[1], "Steak(Clone)"));
-            Assert.Contains("mesh Steak cooked | material Steak cooked", Line(s[1], "Steak(Clone)"));
-            Assert.Contains("alpha=0", Line(s[1], "CookIcon"));
+            Assert.Contains("Cook playing", Line(s[0], "Cook Sound"));
+            Held(s[1], "Patate(Clone)");
+            Assert.Contains("material Frite cooked", Line(s[1], "Patate(Clone)"));
+            Held(s[2], "Steak(Clone)");
+            Assert.Equal(0, Count(s[2], "Cook playing"));
+            Assert.Contains("[Item]", Line(s[2], "Steak(Clone)"));
+            Assert.Contains("mesh Steak cooked | material Steak cooked", Line(s[2], "Steak(Clone)"));
+            Assert.Contains("alpha=0", Line(s[2], "CookIcon"));
         }
 
         [Fact]
