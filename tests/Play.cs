@@ -32,6 +32,7 @@ namespace Game.Tests
             try
             {
                 Program.Boot();
+                UnityEngine.Random.InitState(0); // one fixed game for the tests: the game itself seeds anew at each start, as Unity does
                 foreach (var c in commands) Commands.Execute(c);
             }
             finally { Console.SetOut(console); }

@@ -155,7 +155,6 @@ namespace UnityEngine
             frame = 0; Time.time = 0; QuitRequested = false; NetworkStep = null;
             Input.Reset();
             Physics.Reset();
-            Random.InitState(0);
             FMODUnity.RuntimeManager.volumes.Clear();
             Resources.registry.Clear();
             SceneManagement.SceneManager.Reset();

@@ -159,7 +159,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        static System.Random rng = new System.Random(0);
+        static System.Random rng = new System.Random();
         public static void InitState(int seed) => rng = new System.Random(seed);
         /// <summary>Integer range excludes max; float range includes it.</summary>
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
