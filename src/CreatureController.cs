@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Client assis à une table : commande un plat, perd patience jusqu'à être servi, puis s'en va.
+/// Customer seated at a table: orders a dish, loses patience until served, then leaves.
 /// </summary>
 public class CreatureController : MonoBehaviour
 {

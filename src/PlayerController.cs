@@ -11,7 +11,7 @@ public class PlayerController : NetworkBehaviour
     private StudioEventEmitter fallSound;
 
     /// <summary>
-    /// Mouvement de ce tick (direction * speed) ; Grab s'en sert pour lancer l'objet tenu.
+    /// This tick's movement (direction * speed); Grab uses it to throw the held object.
     /// </summary>
     [Networked] public Vector3 NetworkedForce { get; set; }
     [Networked] public bool IsInFall { get; set; }

@@ -6,7 +6,7 @@ public class RaycastManager : MonoBehaviour
     public GameObject detectedObject;
 
     /// <summary>
-    /// Garde l'objet solide le plus proche devant le joueur, en ignorant ses propres colliders.
+    /// Keeps the nearest solid object in front of the player, ignoring the player's own colliders.
     /// </summary>
     private void Update()
     {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Recettes : ensemble d'ingrédients -> prefab du plat final, chargé depuis Resources/Plats.
+/// Recipes: set of ingredients -> prefab of the finished dish, loaded from Resources/Plats.
 /// Salade {Salade}, SaladeTomate {Salade, Tomate}, SteakFrite {Steak, Patate}, FishnChips {Poisson, Patate}.
 /// </summary>
 public static class RecipeData

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Temps restant du service, score et compte des bons et mauvais plats.
+/// Time left in the service, score, and count of right and wrong dishes.
 /// </summary>
 public class ServiceManager : MonoBehaviour
 {
