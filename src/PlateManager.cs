@@ -34,7 +34,7 @@ public class PlateManager : NetworkBehaviour
     private void Update()
     {
         // F valide la recette complète posée sur le poste et lance l'effet du plat prêt.
-        if (CanValidateRecipe && input != null && input.KeyDown(Actions.INTERACT))
+        if (CanValidateRecipe && input.KeyDown(Actions.INTERACT))
         {
             vfxPlateReady.StartVFX();
             StartCoroutine(StopVFXAfterDelay(2f));

@@ -6,11 +6,10 @@ public class PlateSpawner : NetworkBehaviour
     public GameObject platePrefab;
 
     /// <summary>
-    /// Fait apparaître une assiette réseau à la position donnée ; null sans prefab.
+    /// Spawns a network plate at the given position.
     /// </summary>
     public NetworkObject SpawnPlate(GameObject caisse, Vector3 position)
     {
-        if (platePrefab == null) return null;
         return Runner.Spawn(platePrefab, position, Quaternion.identity);
     }
 }
