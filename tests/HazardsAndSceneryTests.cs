@@ -1,4 +1,4 @@
-// Issue 7: hazards, scenery, the solo sandbox and the options screens, driven through the host's scenes.
+// Hazards, scenery, the solo sandbox and the options screens, driven through the host's scenes.
 using System.Globalization;
 using System.Text.RegularExpressions;
 using Xunit;

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Issue 5: the kitchen from crate to customer, played with the keys in the Build scene.</summary>
+    /// <summary>The kitchen from crate to customer, played with the keys in the Build scene.</summary>
     public class KitchenTests
     {
         // The crates' x (all at z = 2); the host's player starts at x = 0 facing the cutting board.

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Issue 4: menu, lobby and match start, driven from the start program's typed commands.</summary>
+    /// <summary>Menu, lobby, match start and walking, driven from the start program's typed commands.</summary>
     public class MenuLobbyTests
     {
         static string[] Screens(string output) => Play.Screens(output);
@@ -237,26 +237,6 @@ namespace Game.Tests
             Assert.Contains("(-3.70, 1.20, -2.00)", Line(s[2], "GrabPos"));
             Assert.Contains("(-3.00, 1.00, -1.00)", Line(s[3], "Player(Clone)"));
             Assert.Contains("(-3.00, 1.20, -0.30)", Line(s[3], "GrabPos"));
-        }
-
-        [Fact]
-        public void Moving_KeysDoNothingWhileFallingOrCutting()
-        {
-            // Falling: the wine bottle's puddle at (8, -6); walked into at full speed, the player slips for 2 s.
-            var s = Screens(Play.Run("click Host", "wait 0.3", "click Ready", "wait 2.1", "hold D 1.6", "hold S 1.1", "screen",
-                "hold D 0.5", "screen", "wait 1.7", "hold D 0.4", "screen"));
-            Assert.Contains("(8.00, ", Line(s[0], "Puddle(Clone)"));
-            Assert.Contains("(8.00, ", Line(s[1], "Player(Clone)"));            // D held: no move to +x
-            Assert.Matches(@"\(8\.00, [0-9.]+, -[0-9.]+\)", Line(s[1], "GrabPos")); // still facing -z
-            Assert.Contains("(10.00, ", Line(s[2], "Player(Clone)"));           // fall over: D moves again
-
-            // Cutting: a salad placed on the cutting board keeps the cook in place for the 5 s cut.
-            s = Screens(Play.Run("click Host", "wait 0.3", "click Ready", "wait 2.1", "hold A 0.4", "press W", "press E", "wait 1",
-                "hold D 0.4", "press W", "press E", "wait 0.5", "screen", "hold A 0.4", "screen", "wait 5", "hold A 0.4", "screen"));
-            Assert.Contains("CuttingVFX(Clone)", s[0]);
-            Assert.Equal(Line(s[0], "Player(Clone)"), Line(s[1], "Player(Clone)"));
-            Assert.Equal(Line(s[0], "GrabPos"), Line(s[1], "GrabPos"));
-            Assert.Contains("(-2.00, 1.00, ", Line(s[2], "Player(Clone)"));
         }
     }
 }

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Issue 6: customers' orders and tickets, patience, scoring, eating and leaving, service time and music.</summary>
+    /// <summary>Customers' orders and tickets, patience, scoring, eating and leaving, service time and music.</summary>
     public class ServiceTests
     {
         static readonly string[] ToBuild = { "click Host", "wait 2", "click Ready", "wait 3" };
