@@ -1,6 +1,7 @@
 // Stand-in for Unity's physics, kept plain: rigidbodies integrate velocity and gravity and come to rest on top
-// of a solid BoxCollider under them; sphere and box colliders (boxes axis-aligned); overlap and ray queries;
-// OnTriggerEnter / OnTriggerExit. No joints and no collision response.
+// of a solid BoxCollider under them; a CharacterJoint pulls its body back toward its rest pose relative to its
+// connectedBody, with damping; sphere and box colliders (boxes axis-aligned); overlap and ray queries;
+// OnTriggerEnter / OnTriggerExit. No collision response.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,6 +42,13 @@ namespace UnityEngine
     }
 
     public class FixedJoint : Component { }
+
+    /// <summary>Ties its body to connectedBody: each step pulls it back, with damping, to where it first rested relative to that body.</summary>
+    public class CharacterJoint : Component
+    {
+        public Rigidbody connectedBody;
+        internal Vector3? rest;
+    }
 
     public abstract class Collider : Component
     {
@@ -90,6 +98,7 @@ namespace UnityEngine
 
         internal static void Simulate(float dt)
         {
+            Joints(dt);
             var solids = Colliders().OfType<BoxCollider>().Where(b => !b.isTrigger).ToList();
             foreach (Rigidbody rb in Engine.LiveComponents(typeof(Rigidbody)))
             {
@@ -115,6 +124,21 @@ namespace UnityEngine
                 rb.transform.position = next;
             }
             UpdateTriggers();
+        }
+
+        const float JointSpring = 100f, JointDamper = 20f;
+
+        /// <summary>Each joint's body gets a spring velocity toward its rest offset in the connected body's frame, damped against that body's velocity.</summary>
+        static void Joints(float dt)
+        {
+            foreach (CharacterJoint j in Engine.LiveComponents(typeof(CharacterJoint)))
+            {
+                Rigidbody rb = j.GetComponent<Rigidbody>(), to = j.connectedBody;
+                Transform t = to.transform;
+                j.rest ??= Quaternion.Inverse(t.rotation) * (rb.transform.position - t.position);
+                Vector3 pull = t.position + t.rotation * j.rest.Value - rb.transform.position;
+                rb.linearVelocity += (pull * JointSpring - (rb.linearVelocity - to.linearVelocity) * JointDamper) * dt;
+            }
         }
 
         static Collider[] OwnColliders(Rigidbody rb) => rb.gameObject.components.OfType<Collider>().Where(c => c.Live).ToArray();
