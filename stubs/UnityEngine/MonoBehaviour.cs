@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -21,13 +22,14 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time) => Engine.invokes.Add((this, methodName, Time.time + time));
 
-        /// <summary>A script that is its class's static Instance (a scene's manager) shows its public number fields, as the Inspector does.</summary>
+        /// <summary>A script that is its class's static Instance (a scene's manager) shows its public number fields, as the Inspector does;
+        /// any other game script its own int fields, private ones too (such as an HP count), as the Inspector's debug mode does.</summary>
         internal override string Describe()
         {
             var type = GetType();
-            if (type.GetField("Instance", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)?.GetValue(null) != (object)this) return null;
-            var numbers = type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)
-                .Where(f => f.FieldType == typeof(int) || f.FieldType == typeof(float))
+            bool manager = type.GetField("Instance", BindingFlags.Public | BindingFlags.Static)?.GetValue(null) == (object)this;
+            var numbers = (manager ? type.GetFields(BindingFlags.Public | BindingFlags.Instance).Where(f => f.FieldType == typeof(int) || f.FieldType == typeof(float))
+                : type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(f => f.FieldType == typeof(int) && !f.Name.StartsWith("<") && type.Assembly != typeof(MonoBehaviour).Assembly))
                 .Select(f => f.Name + "=" + string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.##}", f.GetValue(this))).ToList();
             return numbers.Count == 0 ? null : type.Name + " " + string.Join(" ", numbers);
         }
