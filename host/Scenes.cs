@@ -117,7 +117,7 @@ namespace Game
             Music("Solo");
             Floor();
             var body = Make.Obj("Body", null, 0, 1, 0, "Player");
-            Make.Body(body, 70);
+            var bodyRb = Make.Body(body, 70);
             Make.Box(body, 0.8f, 2, 0.8f);
             Make.Add<PlayerController>(body);
             Make.Add<Harmable>(body);
@@ -125,10 +125,14 @@ namespace Game
             foreach (var side in new[] { "L", "R" })
             {
                 float x = side == "L" ? -0.6f : 0.6f;
+                var previous = bodyRb; // each bone is jointed to the one before it, the clavicle to the body
                 var parts = new[] { "clav", "should", "elb", "fist" }.Select((part, i) =>
                 {
                     var bone = Make.Obj(part + " " + side, body.transform, x, 0.5f - i * 0.1f, 0.1f + i * 0.1f);
-                    Make.Set(punch, part + side, Make.Body(bone, 1, false, false));
+                    var rb = Make.Body(bone, 1, false, false);
+                    Make.Set(punch, part + side, rb);
+                    Make.Add<CharacterJoint>(bone, j => j.connectedBody = previous);
+                    previous = rb;
                     return bone;
                 }).ToList();
                 var fist = parts.Last();
@@ -137,15 +141,15 @@ namespace Game
                 Make.Add<Fist>(fist);
             }
 
-            var dummy = Make.Obj("Dummy", null, -0.6f, 1, 3, "Player");
+            var dummy = Make.Obj("Dummy", null, -0.6f, 1, 2.1f, "Player"); // in the left arm's reach
             Make.Body(dummy, 70);
             Make.Box(dummy, 0.8f, 2, 0.8f);
             Make.Add<PlayerController>(dummy);
             Make.Add<Harmable>(dummy);
 
-            var weapon = Make.Obj("Knife", null, 1.3f, 1, 0); // its grab zone reaches the body, which cannot walk here
+            var weapon = Make.Obj("Knife", null, 0.75f, 1, 0); // its grab zone reaches the body, which cannot walk here
             Make.Look(weapon, "Knife mesh", "Knife material");
-            Make.Sphere(weapon, 1f, true);
+            Make.Sphere(weapon, 0.4f, true);
             Make.Box(weapon, 0.1f, 0.1f, 0.5f, true);
             Make.Add<Harmful>(weapon, h => { Make.Set(h, "min", 20); Make.Set(h, "max", 40); });
 

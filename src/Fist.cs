@@ -33,6 +33,7 @@ public class Fist : MonoBehaviour
         toGrab.Equip(fist);
         toGrab.transform.SetParent(transform);
         toGrab.transform.localPosition = Vector3.zero;
+        toGrab = null;
     }
 
     private void DropWeapon()

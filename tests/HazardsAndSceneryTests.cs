@@ -75,34 +75,57 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Punch_FSwingsTheLeftArmThenTheRightArm()
+        public void Punch_FSwingsTheLeftArmThenTheRightArmOutAndBackToRest()
         {
-            var s = Solo("press F", "screen", "press F", "screen");
-            foreach (var (part, speed) in new[] { ("clav", 5), ("should", 10), ("elb", 20), ("fist", 30) })
+            // F four times, 1.5 s apart: left, right, left, right; the bones rest at z = 0.1 (clav) to 0.4 (fist).
+            var s = Solo(Enumerable.Repeat(new[] { "press F", "screen", "wait 0.1", "screen", "wait 1.4", "screen" }, 4).SelectMany(c => c).ToArray());
+            for (int i = 0; i < 4; i++)
             {
-                Assert.Contains($"v=(0.00, 0.00, {speed}.00)", Line(s[0], part + " L"));
-                Assert.Contains("v=(0.00, 0.00, 0.00)", Line(s[0], part + " R"));
-                Assert.Contains($"v=(0.00, 0.00, {speed}.00)", Line(s[1], part + " R"));
+                string arm = i % 2 == 0 ? " L" : " R", other = i % 2 == 0 ? " R" : " L";
+                Assert.True(Vec(Line(s[3 * i + 1], "fist" + arm))[2] > 1.5f, "swung out");
+                foreach (var (part, speed, rest) in new[] { ("clav", 5, 0.1), ("should", 10, 0.2), ("elb", 20, 0.3), ("fist", 30, 0.4) })
+                {
+                    Assert.Contains($"v=(0.00, 0.00, {speed}.00)", Line(s[3 * i], part + arm));
+                    Assert.Equal(rest, Vec(Line(s[3 * i + 1], part + other))[2], 2);
+                    Assert.Equal(rest, Vec(Line(s[3 * i + 2], part + arm))[2], 2);
+                }
             }
         }
 
+        static int HP(string screen, string name = "Dummy") => int.Parse(Regex.Match(Line(screen, name), @"HP=(\d+)").Groups[1].Value);
+
         [Fact]
-        public void Weapons_AnEquippedFistPushesThePlayerItHits()
+        public void Weapons_AnEquippedFistPushesThePlayerItHitsEachTime()
         {
-            // The left fist flies into the Dummy at (-0.6, 1, 3).
-            var s = Solo("screen", "press F", "wait 0.2", "screen");
-            Assert.Contains("(-0.60, 1.00, 3.00) | Rigidbody v=(0.00, 0.00, 0.00)", Line(s[0], "Dummy"));
-            Assert.True(Vec(Line(s[1], "Dummy"), "v=")[2] > 0);
+            // The left fist reaches the Dummy at (-0.6, 1, 2.1); the right one swings past it.
+            var s = Solo("screen", "press F", "wait 0.2", "screen", "wait 1.3", "press F", "wait 0.2", "screen", "wait 1.3", "press F", "wait 0.2", "screen");
+            Assert.Contains("(-0.60, 1.00, 2.10) | Rigidbody v=(0.00, 0.00, 0.00) | Harmable HP=100", Line(s[0], "Dummy"));
+            Assert.True(Vec(Line(s[1], "Dummy"), "v=")[2] > 0 && HP(s[1]) < 100);
+            Assert.True(Vec(Line(s[2], "Dummy"), "v=")[2] == 0 && HP(s[2]) == HP(s[1]));
+            Assert.True(Vec(Line(s[3], "Dummy"), "v=")[2] > 0 && HP(s[3]) < HP(s[1]), "the arm came back and hits again");
         }
 
         [Fact]
-        public void Weapons_ETakesTheLooseKnifeAndEAgainDropsIt()
+        public void Weapons_ETakesTheKnifeInReachEAgainDropsItAndETakesNothingOutOfReach()
         {
-            var s = Solo("press E", "screen", "press E", "wait 0.1", "screen", "press E", "screen", "press F", "wait 0.2", "screen");
+            // The last E drops the knife from the left fist swinging back, 0.3 s into a punch: out of the body's reach.
+            var s = Solo("press E", "screen", "press E", "wait 0.1", "screen", "press E", "screen", "press F", "wait 0.2", "screen",
+                "wait 0.1", "press E", "wait 0.5", "press E", "wait 0.5", "screen");
             bool Held(string screen) => Regex.IsMatch(screen, @"\n  fist L \[[^\n]*\n    Knife \[");
-            Assert.True(Held(s[0]) && !Held(s[1]) && Held(s[2]));
+            Assert.True(Held(s[0]) && !Held(s[1]) && Held(s[2]) && !Held(s[4]));
             Assert.Contains("\nKnife [Untagged] (-0.60, 1.20, 0.40)", s[1]);
             Assert.True(Vec(Line(s[3], "Dummy"), "v=")[2] > 0.15f, "knife and fist push (a bare fist: 0.08)");
+            Assert.True(Vec(Line(s[4], "Knife"))[2] > 1, "left where it was dropped");
+        }
+
+        [Fact]
+        public void Weapons_KnifePunchesKnockTheDummyDownBelow0HpAndItsHpIsBackAt100()
+        {
+            // The knife in the left fist; each round punches left then right.
+            var s = Solo(new[] { "press E" }.Concat(Enumerable.Repeat(new[] { "press F", "wait 1.5", "press F", "wait 1.5", "screen" }, 4).SelectMany(c => c)).ToArray());
+            int down = Array.FindIndex(s, x => Line(x, "Dummy").Contains("IsInFall"));
+            Assert.True(down > 0 && HP(s[down - 1]) < 100, "hurt before");
+            Assert.Contains("PlayerController IsInFall | Harmable HP=100", Line(s[down], "Dummy"));
         }
 
         static int Value(string screen) => int.Parse(Line(screen, "FishQTE").Split("Slider ")[1].Split(' ')[0]);
