@@ -138,7 +138,7 @@ namespace Game.Tests
         {
             var s = new Cook().E(Patate).E(Decoupe, 5.5).E(Friture).Do("wait 30", "screen").Screens();
             string potato = Line(s[0], "Patate(Clone)");
-            Assert.Contains("(6.00, 1.60, 2.00) | Rigidbody kinematic", potato);
+            Assert.Matches(@"\(6.00, 1.60, 2.00\) .*Rigidbody kinematic", potato);
             Assert.Contains("material Frite cooked", potato);
             Assert.Contains("alpha=1 | Image sprite=orange ready", Line(s[0], "CookIcon", "(6.00"));
         }

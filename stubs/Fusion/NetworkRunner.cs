@@ -44,10 +44,10 @@ namespace Fusion
         public virtual void Spawned() { }
         public virtual void Despawned(NetworkRunner runner, bool hasState) { }
 
-        /// <summary>On a player, also shows its [Networked] flags that are set (fallen, cutting, grabbing), as Fusion's inspector shows networked state.</summary>
+        /// <summary>Also shows the [Networked] flags that are set (fallen, cutting, cooked ...), as Fusion's inspector shows networked state.</summary>
         internal override string Describe()
         {
-            var flags = GetType().GetProperties().Where(p => CompareTag("Player") && p.PropertyType == typeof(bool) && p.IsDefined(typeof(NetworkedAttribute), false) && (bool)p.GetValue(this)).Select(p => p.Name).ToList();
+            var flags = GetType().GetProperties().Where(p => p.PropertyType == typeof(bool) && p.IsDefined(typeof(NetworkedAttribute), false) && (bool)p.GetValue(this)).Select(p => p.Name).ToList();
             return flags.Count == 0 ? base.Describe() : (base.Describe() ?? GetType().Name) + " " + string.Join(" ", flags);
         }
 
