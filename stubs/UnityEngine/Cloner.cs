@@ -55,7 +55,6 @@ namespace UnityEngine
         internal static T Clone<T>(T original, Transform parent, Vector3? position, Quaternion? rotation) where T : Object
         {
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-            if (source == null) return CloneAsset(original);
             var map = new Dictionary<Object, Object>();
             GameObject root = CloneObject(source, map);
             foreach (var pair in map.ToList())
@@ -68,19 +67,10 @@ namespace UnityEngine
             return (T)map[original];
         }
 
-        static T CloneAsset<T>(T original) where T : Object
-        {
-            var copy = (T)Activator.CreateInstance(original.GetType(), true);
-            CopyFields(original, copy, new Dictionary<Object, Object>());
-            copy.name = original.name + "(Clone)";
-            return copy;
-        }
-
         static GameObject CloneObject(GameObject source, Dictionary<Object, Object> map)
         {
             var go = new GameObject(source.name, source.transform is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             go.tag = source.tag;
-            go.layer = source.layer;
             go.activeSelfField = source.activeSelfField;
             map[source] = go;
             map[source.transform] = go.transform;

@@ -18,7 +18,7 @@ namespace UnityEngine
         internal static readonly List<Component> components = new List<Component>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<(MonoBehaviour owner, string method, float due)> invokes = new List<(MonoBehaviour, string, float)>();
-        static readonly List<(Object obj, float due)> destroys = new List<(Object, float)>();
+        static readonly List<Object> destroys = new List<Object>();
         internal static bool loading;
         public static int frame;
         /// <summary>Raised once a frame before physics; the network stand-in ticks on it.</summary>
@@ -109,16 +109,16 @@ namespace UnityEngine
                 if (inv.owner) Send(inv.owner, inv.method);
             }
             foreach (var b in Behaviours()) if (b.started && !b.destroyed) Send(b, "LateUpdate");
-            foreach (var d in destroys.Where(d => d.due <= Time.time + 1e-4f).ToList())
+            foreach (var d in destroys.ToList())
             {
                 destroys.Remove(d);
-                DestroyNow(d.obj);
+                DestroyNow(d);
             }
             SceneManagement.SceneManager.FinishPendingLoad();
             Input.EndFrame();
         }
 
-        internal static void ScheduleDestroy(Object obj, float t) => destroys.Add((obj, Time.time + t));
+        internal static void ScheduleDestroy(Object obj) => destroys.Add(obj);
 
         internal static void DestroyNow(Object obj)
         {
@@ -194,15 +194,13 @@ namespace UnityEngine
         public static float fixedDeltaTime => Engine.Step;
     }
 
-    public class YieldInstruction { }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour owner;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
@@ -252,7 +250,7 @@ namespace UnityEngine
         void Finish() { done = true; Engine.coroutines.Remove(this); }
     }
 
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
         public float progress { get; internal set; }
         public bool isDone { get; internal set; }

@@ -8,7 +8,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 
     public class Object
     {
@@ -27,12 +27,10 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object => Cloner.Clone(original, null, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Cloner.Clone(original, parent, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Cloner.Clone(original, null, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Cloner.Clone(original, parent, position, rotation);
 
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t)
+        public static void Destroy(Object obj)
         {
-            if (obj) Engine.ScheduleDestroy(obj, t);
+            if (obj) Engine.ScheduleDestroy(obj);
         }
 
         public static void DontDestroyOnLoad(Object target)
@@ -58,7 +56,6 @@ namespace UnityEngine
         [NonSerialized] internal bool isPrefab;
         [NonSerialized] internal bool pendingLoad;
         public string tag = "Untagged";
-        public int layer;
 
         public GameObject(string name, params Type[] types)
         {
@@ -71,7 +68,6 @@ namespace UnityEngine
         }
 
         public Transform transform => transformField;
-        public GameObject gameObject => this;
         public bool activeSelf => activeSelfField;
         public bool activeInHierarchy => activeSelfField && (transformField.parentField == null || transformField.parentField.gameObject.activeInHierarchy);
         public bool CompareTag(string t) => tag == t;
@@ -110,9 +106,8 @@ namespace UnityEngine
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type t) => components.FirstOrDefault(c => !c.destroyed && t.IsInstanceOfType(c));
         public bool TryGetComponent<T>(out T c) { c = GetComponent<T>(); return c != null; }
-        public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
+        public T GetComponentInChildren<T>() => transform.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
 
         public static GameObject Find(string name) => Engine.LiveObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.LiveObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
@@ -125,12 +120,9 @@ namespace UnityEngine
         public GameObject gameObject { get => gameObjectField; internal set => gameObjectField = value; }
         public Transform transform => gameObjectField.transform;
         public override string name { get => gameObjectField.name; set => gameObjectField.name = value; }
-        public string tag { get => gameObjectField.tag; set => gameObjectField.tag = value; }
         public bool CompareTag(string t) => gameObjectField.tag == t;
         public T GetComponent<T>() => gameObjectField.GetComponent<T>();
-        public Component GetComponent(Type t) => gameObjectField.GetComponent(t);
-        public bool TryGetComponent<T>(out T c) => gameObjectField.TryGetComponent(out c);
-        public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
+        public T GetComponentInChildren<T>() => transform.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
 
@@ -230,7 +222,7 @@ namespace UnityEngine
                 foreach (var d in c.SelfAndDescendants(includeInactive)) yield return d;
         }
 
-        public new T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        public new T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
         public new T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             if (!includeInactive && !gameObject.activeInHierarchy) return new T[0];

@@ -5,14 +5,13 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class Mesh : Object { public Mesh() { } public Mesh(string name) { this.name = name; } }
-    public class Sprite : Object { public Sprite() { } public Sprite(string name) { this.name = name; } }
-    public class Font : Object { public Font() { } public Font(string name) { this.name = name; } }
+    public class Mesh : Object { public Mesh(string name) { this.name = name; } }
+    public class Sprite : Object { public Sprite(string name) { this.name = name; } }
+    public class Font : Object { public Font(string name) { this.name = name; } }
 
     public class Material : Object
     {
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        public Material() { }
         public Material(string name) { this.name = name; }
         public Material(Material source) { name = source.name; foreach (var f in source.floats) floats[f.Key] = f.Value; }
         public void SetFloat(string property, float value) => floats[property] = value;
@@ -21,7 +20,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         Material shared;
         [System.NonSerialized] bool instanced;
         public Material sharedMaterial { get => shared; set { shared = value; instanced = false; } }

@@ -13,7 +13,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
     }
 
@@ -77,7 +76,7 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public float minValue = 0f, maxValue = 1f;
+        public float maxValue = 1f;
         public RectTransform handleRect;
         public UnityEvent<float> onValueChanged = new UnityEvent<float>();
         float current;
@@ -86,7 +85,7 @@ namespace UnityEngine.UI
             get => current;
             set
             {
-                float v = Mathf.Clamp(value, minValue, maxValue);
+                float v = Mathf.Clamp(value, 0f, maxValue);
                 if (v == current) return;
                 current = v;
                 onValueChanged.Invoke(v);
