@@ -1,30 +1,16 @@
-// Stand-in for FMOD (FMOD, FMOD.Studio, FMODUnity): emitters keep whether they play and their parameters;
+// Stand-in for FMOD (FMOD.Studio, FMODUnity): emitters keep whether they play and their parameters;
 // buses keep their volume. No sound is made.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-
-namespace FMOD
-{
-    public enum RESULT { OK, ERR_INVALID_HANDLE }
-}
 
 namespace FMOD.Studio
 {
     public struct Bus
     {
         internal string path;
-        public RESULT getVolume(out float volume)
-        {
-            volume = FMODUnity.RuntimeManager.volumes.TryGetValue(path ?? "", out var v) ? v : 1f;
-            return path == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-        public RESULT setVolume(float volume)
-        {
-            if (path == null) return RESULT.ERR_INVALID_HANDLE;
-            FMODUnity.RuntimeManager.volumes[path] = volume;
-            return RESULT.OK;
-        }
+        public void getVolume(out float volume) => volume = FMODUnity.RuntimeManager.volumes.TryGetValue(path ?? "", out var v) ? v : 1f;
+        public void setVolume(float volume) { if (path != null) FMODUnity.RuntimeManager.volumes[path] = volume; }
     }
 }
 
@@ -33,7 +19,6 @@ namespace FMODUnity
     public struct EventReference
     {
         public string Path;
-        public override string ToString() => Path;
     }
 
     public static class RuntimeManager
@@ -50,7 +35,7 @@ namespace FMODUnity
 
         public void Play() => playing = true;
         public void Stop() => playing = false;
-        public void SetParameter(string name, float value, bool ignoreSeekSpeed = false) => parameters[name] = value;
+        public void SetParameter(string name, float value) => parameters[name] = value;
         internal override string Describe() =>
             $"Emitter {EventReference.Path}{(playing ? " playing" : " stopped")}" + string.Concat(parameters.Select(p => $" {p.Key}={p.Value:0.##}"));
     }

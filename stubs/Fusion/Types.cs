@@ -7,26 +7,24 @@ using System.Linq;
 
 namespace Fusion
 {
-    public struct PlayerRef : IEquatable<PlayerRef>
+    public struct PlayerRef
     {
         public int PlayerId { get; }
         public PlayerRef(int id) { PlayerId = id; }
         public static PlayerRef None => default;
         public bool IsRealPlayer => PlayerId > 0;
-        public bool Equals(PlayerRef o) => PlayerId == o.PlayerId;
-        public override bool Equals(object o) => o is PlayerRef p && Equals(p);
+        public override bool Equals(object o) => o is PlayerRef p && PlayerId == p.PlayerId;
         public override int GetHashCode() => PlayerId;
         public static bool operator ==(PlayerRef a, PlayerRef b) => a.PlayerId == b.PlayerId;
         public static bool operator !=(PlayerRef a, PlayerRef b) => a.PlayerId != b.PlayerId;
         public override string ToString() => PlayerId > 0 ? $"[Player:{PlayerId}]" : "[Player:None]";
     }
 
-    public struct NetworkId : IEquatable<NetworkId>
+    public struct NetworkId
     {
         public uint Raw;
         public bool IsValid => Raw != 0;
-        public bool Equals(NetworkId o) => Raw == o.Raw;
-        public override bool Equals(object o) => o is NetworkId n && Equals(n);
+        public override bool Equals(object o) => o is NetworkId n && Raw == n.Raw;
         public override int GetHashCode() => (int)Raw;
         public static bool operator ==(NetworkId a, NetworkId b) => a.Raw == b.Raw;
         public static bool operator !=(NetworkId a, NetworkId b) => a.Raw != b.Raw;
@@ -47,10 +45,10 @@ namespace Fusion
         }
     }
 
-    public enum RpcSources { StateAuthority = 1, InputAuthority = 2, Proxies = 4, All = 7 }
-    public enum RpcTargets { StateAuthority = 1, InputAuthority = 2, Proxies = 4, All = 7 }
-    public enum RpcChannel { Reliable, Unreliable }
-    public struct RpcInfo { public PlayerRef Source; }
+    public enum RpcSources { StateAuthority = 1, InputAuthority = 2, All = 7 }
+    public enum RpcTargets { StateAuthority = 1, All = 7 }
+    public enum RpcChannel { Reliable }
+    public struct RpcInfo { }
 
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class RpcAttribute : Attribute
@@ -83,7 +81,7 @@ namespace Fusion
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public enum GameMode { Single, Shared, Server, Host, Client, AutoHostOrClient }
+    public enum GameMode { Host, Client }
     public enum ShutdownReason { Ok, Error, GameNotFound, ConnectionRefused, ConnectionTimeout }
 
     public struct SceneRef
@@ -128,7 +126,7 @@ namespace Fusion
 namespace Fusion.Sockets
 {
     public struct NetAddress { }
-    public enum NetConnectFailedReason { Timeout, ServerFull, ServerRefused }
-    public enum NetDisconnectReason { Unknown, Timeout, Requested }
+    public enum NetConnectFailedReason { }
+    public enum NetDisconnectReason { }
     public struct ReliableKey { }
 }

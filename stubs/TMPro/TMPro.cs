@@ -20,10 +20,8 @@ namespace TMPro
             public OptionData(string text) { this.text = text; }
         }
 
-        public class DropdownEvent : UnityEvent<int> { }
-
         public List<OptionData> options = new List<OptionData>();
-        public DropdownEvent onValueChanged = new DropdownEvent();
+        public UnityEvent<int> onValueChanged = new UnityEvent<int>();
         int current;
 
         public int value
