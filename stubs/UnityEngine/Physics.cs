@@ -9,13 +9,12 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Force, Impulse }
 
     [Flags]
     public enum RigidbodyConstraints
     {
-        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
-        FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezeRotation = 112, FreezeAll = 126
+        None = 0, FreezeRotationX = 16, FreezeRotationZ = 64
     }
 
     public class Rigidbody : Component
@@ -30,13 +29,7 @@ namespace UnityEngine
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             if (isKinematic) return;
-            switch (mode)
-            {
-                case ForceMode.Force: linearVelocity += force * (Time.fixedDeltaTime / mass); break;
-                case ForceMode.Acceleration: linearVelocity += force * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: linearVelocity += force / mass; break;
-                default: linearVelocity += force; break;
-            }
+            linearVelocity += mode == ForceMode.Impulse ? force / mass : force * (Time.fixedDeltaTime / mass);
         }
 
         internal override string Describe() => isKinematic ? "Rigidbody kinematic" : "Rigidbody v=" + linearVelocity;
@@ -56,16 +49,14 @@ namespace UnityEngine
         public bool isTrigger;
         public bool enabled = true;
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
-        internal abstract Vector3 WorldCenter { get; }
+        internal Vector3 WorldCenter => transform.position;
         internal abstract Vector3 HalfExtents { get; }
         internal bool Live => !destroyed && enabled && gameObject.activeInHierarchy && !gameObject.isPrefab;
     }
 
     public class BoxCollider : Collider
     {
-        public Vector3 center;
         public Vector3 size = Vector3.one;
-        internal override Vector3 WorldCenter => transform.TransformPoint(center);
         internal override Vector3 HalfExtents
         {
             get { Vector3 s = Vector3.Scale(size, transform.lossyScale); return new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z)) / 2; }
@@ -74,9 +65,7 @@ namespace UnityEngine
 
     public class SphereCollider : Collider
     {
-        public Vector3 center;
         public float radius = 0.5f;
-        internal override Vector3 WorldCenter => transform.TransformPoint(center);
         internal float WorldRadius { get { Vector3 s = transform.lossyScale; return radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z))); } }
         internal override Vector3 HalfExtents => Vector3.one * WorldRadius;
     }
@@ -85,9 +74,6 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public float distance { get; internal set; }
-        public Vector3 point { get; internal set; }
-        public Transform transform => collider.transform;
-        public Rigidbody rigidbody => collider.attachedRigidbody;
     }
 
     public static class Physics
@@ -236,12 +222,10 @@ namespace UnityEngine
             {
                 float? t = c is SphereCollider s ? RaySphere(ray, s.WorldCenter, s.WorldRadius) : RayBox(ray, c.WorldCenter, c.HalfExtents);
                 if (t.HasValue && t.Value <= maxDistance)
-                    hits.Add(new RaycastHit { collider = c, distance = t.Value, point = ray.GetPoint(t.Value) });
+                    hits.Add(new RaycastHit { collider = c, distance = t.Value });
             }
             return hits.ToArray();
         }
-
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance) => RaycastAll(new Ray(origin, direction), maxDistance);
 
         static float? RaySphere(Ray ray, Vector3 c, float r)
         {
