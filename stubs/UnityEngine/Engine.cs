@@ -109,11 +109,9 @@ namespace UnityEngine
                 if (inv.owner) Send(inv.owner, inv.method);
             }
             foreach (var b in Behaviours()) if (b.started && !b.destroyed) Send(b, "LateUpdate");
-            foreach (var d in destroys.ToList())
-            {
-                destroys.Remove(d);
-                DestroyNow(d);
-            }
+            var due = destroys.ToList();
+            destroys.Clear();
+            foreach (var d in due) DestroyNow(d);
             SceneManagement.SceneManager.FinishPendingLoad();
             Input.EndFrame();
         }

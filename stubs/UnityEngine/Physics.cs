@@ -115,26 +115,25 @@ namespace UnityEngine
         }
 
         /// <summary>Stops the sideways move, axis by axis, where it would enter a static or kinematic solid box it is
-        /// not already in; a free body in the way takes the mover's horizontal velocity.</summary>
+        /// not already in; a free body in the way takes the mover's horizontal velocity. Own colliders sit on the body.</summary>
         static Vector3 Collide(Rigidbody rb, Collider own, Vector3 pos, Vector3 next, List<BoxCollider> solids)
         {
-            Vector3 from = own.WorldCenter, h = own.HalfExtents, moved = pos;
-            var others = solids.Where(b => !b.transform.IsChildOf(rb.transform) && !Inside(from, h, b)).ToList();
-            for (int axis = 0; axis < 3; axis += 2)
+            Vector3 h = own.HalfExtents;
+            var others = solids.Where(b => !b.transform.IsChildOf(rb.transform) && !Inside(pos, h, b)).ToList();
+            bool Blocked(Vector3 at)
             {
-                if (axis == 0) moved.x = next.x; else moved.z = next.z;
                 bool blocked = false;
-                foreach (var box in others.Where(b => Inside(from + (moved - pos), h, b)))
+                foreach (var box in others.Where(b => Inside(at, h, b)))
                 {
                     Rigidbody other = box.attachedRigidbody;
                     if (other == null || other.isKinematic) blocked = true;
                     else { other.linearVelocity.x = rb.linearVelocity.x; other.linearVelocity.z = rb.linearVelocity.z; }
                 }
-                if (!blocked) continue;
-                if (axis == 0) { moved.x = pos.x; rb.linearVelocity.x = 0; }
-                else { moved.z = pos.z; rb.linearVelocity.z = 0; }
+                return blocked;
             }
-            return new Vector3(moved.x, next.y, moved.z);
+            if (Blocked(new Vector3(next.x, pos.y, pos.z))) { next.x = pos.x; rb.linearVelocity.x = 0; }
+            if (Blocked(new Vector3(next.x, pos.y, next.z))) { next.z = pos.z; rb.linearVelocity.z = 0; }
+            return next;
         }
 
         /// <summary>Whether a box at this center overlaps the solid box by more than a touch.</summary>
