@@ -194,7 +194,7 @@ namespace Game
             return dish;
         }).ToList();
 
-        /// <summary>The kitchen: a row of crates at z = 2 (each a network object right under the root) and two tables with customers.</summary>
+        /// <summary>The kitchen: a row of crates at z = 2 (each a network object right under the root) and two tables with customers, the second a critic beside a regular one.</summary>
         internal static GameObject Cuisine(List<GameObject> dishes)
         {
             var root = Make.Obj("Cuisine");
@@ -223,6 +223,7 @@ namespace Game
             Client(kitchen, table1, 2, +1, false, dishes);
             var table2 = Table(kitchen, "Table 2", 4);
             Client(kitchen, table2, 3, -1, true, dishes);
+            Client(kitchen, table2, 4, +1, false, dishes);
             return Make.Prefab(root);
         }
 

@@ -159,8 +159,8 @@ public class ClientRequestManager : MonoBehaviour
                 {
                     // Critics score 300 or lose 100 and are left out of the good and bad plate
                     // counts; others score 100 or lose 10.
-                    if (client.isCritic == true) ServiceManager.Instance.AddPoints(300); else ServiceManager.Instance.AddPoints(100);
-                    if (client.isCritic == false)
+                    if (clientScript.isCritic == true) ServiceManager.Instance.AddPoints(300); else ServiceManager.Instance.AddPoints(100);
+                    if (clientScript.isCritic == false)
                     {
                         ServiceManager.Instance.goodPlate++;
                         Debug.Log($"Bons plats servis : {ServiceManager.Instance.goodPlate}");
@@ -169,8 +169,8 @@ public class ClientRequestManager : MonoBehaviour
                 }
                 else
                 {
-                    if (client.isCritic == true) ServiceManager.Instance.RemovePoints(100); else ServiceManager.Instance.RemovePoints(10);
-                    if (client.isCritic == false)
+                    if (clientScript.isCritic == true) ServiceManager.Instance.RemovePoints(100); else ServiceManager.Instance.RemovePoints(10);
+                    if (clientScript.isCritic == false)
                     {
                         ServiceManager.Instance.badPlate++;
                         Debug.Log($"Mauvais plats servis : {ServiceManager.Instance.badPlate}");
@@ -242,7 +242,7 @@ public class ClientRequestManager : MonoBehaviour
         HideDishRequestUI();
         if (client != null)
         {
-            client.MarkAsServed(true);
+            client.MarkAsServed(isCorrect);
             client.FinishEating();
         }
         if (OrderUIManager.Instance != null)

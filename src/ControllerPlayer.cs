@@ -69,26 +69,26 @@ public class Control : MonoBehaviour
             case Actions.MOVE_UP :
                 {
                     bool res = Input.GetKeyDown(keyboard[Actions.MOVE_UP]) || (Input.GetAxis("Vertical") > 0.2 && timer <= 0);
-                    // Reset on every call, whatever the result.
-                    timer = 0.5f;
+                    // Reset only when the direction counts, so a held stick repeats every 0.5 s.
+                    if (res) timer = 0.5f;
                     return res;
                 }
             case Actions.MOVE_DOWN :
                 {
                     bool res = Input.GetKeyDown(keyboard[Actions.MOVE_DOWN]) || (Input.GetAxis("Vertical") < -0.2 && timer <= 0);
-                    timer = 0.5f;
+                    if (res) timer = 0.5f;
                     return res;
                 }
             case Actions.MOVE_LEFT :
                 {
                     bool res = Input.GetKeyDown(keyboard[Actions.MOVE_LEFT]) || (Input.GetAxis("Horizontal") < -0.2 && timer <= 0);
-                    timer = 0.5f;
+                    if (res) timer = 0.5f;
                     return res;
                 }
             case Actions.MOVE_RIGHT :
                 {
                     bool res = Input.GetKeyDown(keyboard[Actions.MOVE_RIGHT]) || (Input.GetAxis("Horizontal") > 0.2 && timer <= 0);
-                    timer = 0.5f;
+                    if (res) timer = 0.5f;
                     return res;
                 }
             default :

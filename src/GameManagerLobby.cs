@@ -96,13 +96,13 @@ public class GameManagerLobby : MonoBehaviour
     /// <summary>
     /// Polls every 0.1 s after a 0.2 s wait. It takes the first PlayerLobby in the scene, with no
     /// check that it is the local one. The ready button is only set when Object and Runner are
-    /// already present.
+    /// present, and polling goes on until they are.
     /// </summary>
     private System.Collections.IEnumerator InitializePlayerLobby()
     {
         yield return new WaitForSeconds(0.2f);
 
-        while (playerLobby == null)
+        while (playerLobby == null || playerLobby.Object == null || playerLobby.Runner == null)
         {
             playerLobby = FindFirstObjectByType<PlayerLobby>();
             if (playerLobby != null && playerLobby.Object != null && playerLobby.Runner != null)
@@ -142,7 +142,7 @@ public class GameManagerLobby : MonoBehaviour
     /// </summary>
     private void OnSkinDropdownChanged(int value)
     {
-        if (playerLobby != null)
+        if (playerLobby != null && playerLobby.Runner != null)
         {
             if (value >= 0 && value < skinNames.Count)
             {

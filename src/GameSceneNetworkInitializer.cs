@@ -123,6 +123,14 @@ public class GameSceneNetworkInitializer : NetworkBehaviour, INetworkRunnerCallb
         }
     }
 
+    /// <summary>
+    /// Unregisters the callbacks that Start registered, so the runner keeps no destroyed object.
+    /// </summary>
+    private void OnDestroy()
+    {
+        FindObjectOfType<NetworkRunner>()?.RemoveCallbacks(this);
+    }
+
     // Implémentation minimale des méthodes INetworkRunnerCallbacks (vide)
     public void OnPlayerJoined(NetworkRunner runner, PlayerRef player) { }
     public void OnPlayerLeft(NetworkRunner runner, PlayerRef player) { }

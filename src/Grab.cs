@@ -372,7 +372,7 @@ public class Grab : NetworkBehaviour
                     }
                     break;
                 case "CaisseAssiette":
-                    if (detectedCaisse.GetComponent<NetworkObject>() != null)
+                    if (grabbedObj == null && detectedCaisse.GetComponent<NetworkObject>() != null)
                     {
                         StartCoroutine(TrySpawnPlateWithRetry(detectedCaisse.GetComponent<NetworkObject>().Id, Runner.LocalPlayer, detectedCaisse.tag, grabObjPos.position));
                     }
@@ -383,7 +383,7 @@ public class Grab : NetworkBehaviour
                         NetworkObject ingredientNetworkObject = grabbedObj.GetComponent<NetworkObject>();
                         if (ingredientNetworkObject != null)
                         {
-                            Runner.Despawn(ingredientNetworkObject);
+                            RpcRequestDespawn(ingredientNetworkObject.Id);
                         }
                         grabbedObj = null;
                         GrabbedNetworkObject = null;
@@ -410,6 +410,15 @@ public class Grab : NetworkBehaviour
                     }
                     break;
             }
+        }
+    }
+    [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
+    private void RpcRequestDespawn(NetworkId objectId)
+    {
+        NetworkObject networkObject = Runner.FindObject(objectId);
+        if (networkObject != null)
+        {
+            Runner.Despawn(networkObject);
         }
     }
     private IEnumerator DelayedRegrabRequest(NetworkId ingredientId, PlayerRef player)
@@ -453,8 +462,9 @@ public class Grab : NetworkBehaviour
                 }
             }
         }
-        catch (System.Exception)
+        catch (System.Exception e)
         {
+            Debug.LogException(e);
         }
     }
     [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
@@ -552,6 +562,7 @@ public class Grab : NetworkBehaviour
         NetworkObject ingredientNetworkObject = Runner.FindObject(ingredientId);
         if (ingredientNetworkObject == null)
         {
+            RpcRegrabResponse(player, false, ingredientId);
             return;
         }
         IngredientsManager ingredientManager = ingredientNetworkObject.GetComponent<IngredientsManager>();
@@ -561,6 +572,7 @@ public class Grab : NetworkBehaviour
         }
         if (ingredientManager.HeldByPlayer != PlayerRef.None && ingredientManager.HeldByPlayer != player)
         {
+            RpcRegrabResponse(player, false, ingredientId);
             return;
         }
         if (ingredientManager.isCooked || ingredientManager.isBurned)
@@ -682,7 +694,7 @@ public class Grab : NetworkBehaviour
                     RpcSetGrabbedObj(newIngredient.Id);
                     if (requester != null)
                     {
-                        requester.isRegrabPending = false;
+                        requester.RpcResetRegrabPending();
                     }
                 }
             }
@@ -766,8 +778,9 @@ public class Grab : NetworkBehaviour
                 }
             }
         }
-        catch (System.Exception)
+        catch (System.Exception e)
         {
+            Debug.LogException(e);
         }
     }
     private IEnumerator TrySpawnPlateWithRetry(NetworkId caisseId, PlayerRef player, string caisseTag, Vector3 spawnPosition)

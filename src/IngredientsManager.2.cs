@@ -530,6 +530,13 @@ public class IngredientsManager : NetworkBehaviour
             {
                 StartCoroutine(ForceLocalRepositionAfterDelay());
             }
+            else if (hasRepositioned && !isTimerActive)
+            {
+                // Once the timer stops, the NetworkTransform follows the host's moves again.
+                var networkTransform = GetComponent<NetworkTransform>();
+                if (networkTransform != null) networkTransform.enabled = true;
+                hasRepositioned = false;
+            }
         }
     }
 
@@ -725,7 +732,8 @@ public class IngredientsManager : NetworkBehaviour
     [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
     private void RpcTriggerCut()
     {
-        CuttingIngredient();
+        // Late requests from proxies reach the host after the cut and are ignored.
+        if (!isCut) CuttingIngredient();
     }
 
     [Rpc(RpcSources.StateAuthority, RpcTargets.All)]
@@ -857,8 +865,8 @@ public class IngredientsManager : NetworkBehaviour
         var networkTransform = GetComponent<NetworkTransform>();
         if (networkTransform != null)
         {
-            // After the one-time snap, the NetworkTransform on this proxy is switched off. From
-            // then on the transform is moved only by the code in this class.
+            // After the one-time snap, the NetworkTransform on this proxy is switched off until
+            // the timer stops; meanwhile the transform is moved only by the code in this class.
             networkTransform.enabled = false;
         }
 

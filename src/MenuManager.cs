@@ -83,9 +83,9 @@ public class MenuManager : MonoBehaviour
         float timeout = 10f;
         float elapsed = 0f;
 
-        // The continuation may run off the main thread. It only sets locals, which the loop below
-        // reads every frame.
-        _runner.StartGame(startGameArgs).ContinueWith(task =>
+        // The continuation may run off the main thread. It only sets locals, which are read once
+        // the continuation's own task has completed.
+        var startTask = _runner.StartGame(startGameArgs).ContinueWith(task =>
         {
             if (task.Result.Ok)
             {
@@ -98,8 +98,9 @@ public class MenuManager : MonoBehaviour
             }
         });
 
-        // Elapsed time counts frame time, so the 10 s limit follows scaled game time.
-        while (!_runner.IsRunning && elapsed < timeout && !connectionSuccessful && errorMessage == null)
+        // Elapsed time counts frame time, so the 10 s limit follows scaled game time. The runner
+        // may already run before the start task completes, so the loop waits for the task.
+        while (!startTask.IsCompleted && elapsed < timeout)
         {
             elapsed += Time.deltaTime;
             yield return null;
@@ -110,8 +111,8 @@ public class MenuManager : MonoBehaviour
             errorMessage = "Timeout waiting for host creation";
         }
 
-        // Failure is decided by connectionSuccessful alone. A running runner whose task has not
-        // completed when the loop ends is still treated as an error.
+        // Failure is decided by connectionSuccessful alone. A start task still not completed after
+        // the timeout is treated as an error.
         if (!connectionSuccessful)
         {
             if (loadingText != null) loadingText.text = "Erreur réseau. Retour au menu...";
@@ -157,7 +158,7 @@ public class MenuManager : MonoBehaviour
         float timeout = 10f;
         float elapsed = 0f;
 
-        _runner.StartGame(startGameArgs).ContinueWith(task =>
+        var startTask = _runner.StartGame(startGameArgs).ContinueWith(task =>
         {
             if (task.Result.Ok)
             {
@@ -170,7 +171,7 @@ public class MenuManager : MonoBehaviour
             }
         });
 
-        while (!_runner.IsRunning && elapsed < timeout && !connectionSuccessful && errorMessage == null)
+        while (!startTask.IsCompleted && elapsed < timeout)
         {
             elapsed += Time.deltaTime;
             yield return null;

@@ -34,6 +34,7 @@ public class Mop : MonoBehaviour
         }
         if (timer >= 30f)
         {
+            timer = 0f;
             rb.linearVelocity = Vector3.zero;
             transform.position = origin;
             transform.rotation = Quaternion.identity;

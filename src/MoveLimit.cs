@@ -20,7 +20,7 @@ public class MoveLimit : MonoBehaviour
         // The listener can vanish on a scene change; search again and skip this frame.
         if(target == null)
         {
-            target = FindAnyObjectByType<FMODUnity.StudioListener>().transform;
+            target = FindAnyObjectByType<FMODUnity.StudioListener>()?.transform;
             return;
         }
         // Example: target x 12 with max.x 10 gives x 10.

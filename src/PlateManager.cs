@@ -286,8 +286,9 @@ public class PlateManager : NetworkBehaviour
             // Despawner l'ancien plat
             Runner.Despawn(plateNetObj);
         }
-        catch (System.Exception)
+        catch (System.Exception e)
         {
+            Debug.LogException(e);
         }
     }
 

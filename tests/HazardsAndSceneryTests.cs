@@ -258,6 +258,11 @@ namespace Game.Tests
             Assert.Contains("RawImage shown", Line(s[1], "SelecterOptions"));
             Assert.All(new[] { "SFX", "Music", "Master" }, n => Assert.DoesNotContain("RGBA", Handle(s[1], n)));
             Assert.StartsWith("scene 5 Commands", s[2].Trim());
+
+            // A held stick moves the cursor at once, then again every 0.5 s.
+            var stick = Run("click Options", "wait 0.1", "axis Vertical -1", "wait 0.25", "screen", "wait 0.5", "screen");
+            Assert.Contains("RGBA(0.50, 0.50, 0.50, 1.00)", Handle(stick[0], "Music"));
+            Assert.Contains("RGBA(0.50, 0.50, 0.50, 1.00)", Handle(stick[1], "Master"));
         }
 
         [Fact]

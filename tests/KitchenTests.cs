@@ -54,12 +54,14 @@ namespace Game.Tests
         [Fact]
         public void Crate_PutsItsIngredientInTheHands_WhichFollowThePlayer_AndFullHandsTakeNoOther()
         {
-            var s = new Cook().E(Steak).Do("screen").E(Tomate).Do("screen").Screens();
+            var s = new Cook().E(Steak).Do("screen").E(Tomate).Do("screen").E(Assiette).Do("screen").Screens();
             Held(s[0], "Steak(Clone)");
             Assert.Contains("[Item]", Line(s[0], "Steak(Clone)"));
             Held(s[1], "Steak(Clone)");
             Assert.StartsWith("(-8.00,", At(Line(s[1], "Steak(Clone)")));
             Assert.Equal("", Line(s[1], "Tomate(Clone)"));
+            Held(s[2], "Steak(Clone)");
+            Assert.Equal("", Line(s[2], "Assiette(Clone)"));
         }
 
         [Fact]

@@ -80,11 +80,12 @@ namespace Game.Tests
             string screen = Screens(output)[0];
 
             var orders = Orders(output);
-            Assert.Equal(3, orders.Count);
+            Assert.Equal(4, orders.Count);
             Assert.Equal(orders["Client 1"], orders["Client 2"]);
+            Assert.Equal(orders["Client 3"], orders["Client 4"]);
             Assert.EndsWith("| Image sprite=" + orders["Client 1"], Line(Block(screen, "Table 1"), "Order"));
             Assert.EndsWith("| Image sprite=" + orders["Client 3"], Line(Block(screen, "Table 2"), "Order"));
-            Assert.Equal(new[] { $"Ticket_{orders["Client 1"]}_TV x2", $"Ticket_{orders["Client 3"]}_TV x1" }, Tickets(screen));
+            Assert.Equal(new[] { $"Ticket_{orders["Client 1"]}_TV x2", $"Ticket_{orders["Client 3"]}_TV x2" }, Tickets(screen));
         }
 
         [Fact]
@@ -109,7 +110,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "TV", "TV", "TJ", "TJ", "TR" }.Select(c => $"Ticket_{dish}_{c} x2"), seen);
 
             string end = screens[^1];
-            Assert.Equal(3, Regex.Matches(output, "Client a ete servi !").Count);
+            Assert.Equal(4, Regex.Matches(output, "Client a ete servi !").Count);
             Assert.DoesNotContain("[Client]", end);
             Assert.Empty(Tickets(end));
             Assert.Equal("", Line(Block(end, "Table 1"), "Order"));
@@ -137,7 +138,7 @@ namespace Game.Tests
             Assert.StartsWith($"{dish}(Clone)(Clone) [Untagged] (-5.00, 1.05, -4.70)", Line(Block(screen, "Client 1"), dish + "(Clone)(Clone)").Trim());
             Assert.StartsWith($"{dish}(Clone)(Clone) [Untagged] (-3.00, 1.05, -4.70)", Line(Block(screen, "Client 2"), dish + "(Clone)(Clone)").Trim());
             Assert.StartsWith($"{dish}(Clone) [PlacedItem] (-4.00,", Line(screen, dish + "(Clone)"));
-            Assert.Equal(new[] { $"Ticket_{orders["Client 3"]}_TV x1" }, Tickets(screen));
+            Assert.Equal(new[] { $"Ticket_{orders["Client 3"]}_TV x2" }, Tickets(screen));
         }
 
         [Fact]
@@ -156,19 +157,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CriticScoresThreeHundredOrLosesAHundredAndIsNotCountedInPlates()
+        public void CriticScoresThreeHundredOrLosesAHundredAndIsNotCountedInPlates_BesideARegularCustomer()
         {
+            // Table 2: Client 3 is a critic, Client 4 a regular customer; each is scored as what it is.
             string dish = Orders()["Client 3"];
 
             string right = Serve(dish, 3);
-            Assert.EndsWith(" points=300 goodPlate=0 badPlate=0", Line(Screens(right)[^1], "ServiceManager"));
-            Assert.DoesNotContain("plats servis", right);
+            Assert.EndsWith(" points=400 goodPlate=1 badPlate=0", Line(Screens(right)[^1], "ServiceManager"));
             Assert.EndsWith("Emitter event:/SFX/GoodDish playing", Line(Block(Screens(right)[^1], "Table 2"), "Good Dish Sound"));
 
             string wrong = Serve(Other(dish), 3);
-            Assert.EndsWith(" points=-100 goodPlate=0 badPlate=0", Line(Screens(wrong)[^1], "ServiceManager"));
-            Assert.DoesNotContain("plats servis", wrong);
-            Assert.InRange(TimeTaken(Screens(wrong)), 14.9f, 15.1f);
+            Assert.EndsWith(" points=-110 goodPlate=0 badPlate=1", Line(Screens(wrong)[^1], "ServiceManager"));
+            Assert.InRange(TimeTaken(Screens(wrong)), 29.9f, 30.1f);
             Assert.EndsWith("Emitter event:/SFX/BadDish playing", Line(Block(Screens(wrong)[^1], "Table 2"), "Bad Dish Sound"));
         }
 

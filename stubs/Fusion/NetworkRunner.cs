@@ -1,6 +1,7 @@
 // Stand-in for Photon Fusion's runner and network objects. One process is one machine. A Host opens its session
 // on a loopback TCP port (GAME_PORT, default 27015) and is server and state authority of every object; a Client
-// connects to that port and is given a player. Nothing else crosses: state is not replicated.
+// connects to that port and is given a player. Nothing else crosses: state is not replicated. As in Fusion, the
+// runner is running before StartGame's task completes: the task completes once the start scene has loaded.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -95,6 +96,7 @@ namespace Fusion
         string session;
         TcpListener listener;
         TcpClient connection;
+        TaskCompletionSource<StartGameResult> started;
 
         public Task<StartGameResult> StartGame(StartGameArgs args)
         {
@@ -140,8 +142,9 @@ namespace Fusion
             DontDestroyOnLoad(gameObject);
             Engine.NetworkStep += Tick;
             SceneManager.sceneLoaded += OnSceneLoaded;
+            started = new TaskCompletionSource<StartGameResult>();
             SceneManager.LoadScene(args.Scene.AsIndex);
-            return Task.FromResult(new StartGameResult { Ok = true, ShutdownReason = ShutdownReason.Ok });
+            return started.Task;
         }
 
         void AcceptLoop()
@@ -218,6 +221,7 @@ namespace Fusion
             var sceneObjects = FindObjectsOfType<NetworkObject>().Where(o => !o.Id.IsValid).ToList();
             Attach(sceneObjects, PlayerRef.None);
             foreach (var cb in Callbacks()) cb.OnSceneLoadDone(this);
+            started.TrySetResult(new StartGameResult { Ok = true, ShutdownReason = ShutdownReason.Ok });
         }
 
         void Attach(List<NetworkObject> spawnedObjects, PlayerRef inputAuthority)
