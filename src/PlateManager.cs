@@ -206,8 +206,7 @@ public class PlateManager : NetworkBehaviour
     [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
     public void RpcRequestRegrabPlate(NetworkId plateId, PlayerRef player)
     {
-        // Any exception is swallowed, so a failed regrab leaves the plate where it is with no
-        // error shown.
+        // Any exception is logged and dropped, so a failed regrab leaves the plate where it is.
         try
         {
             if (!HasStateAuthority) return;
