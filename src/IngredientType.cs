@@ -1,10 +1,10 @@
 using TMPro;
 using UnityEngine;
 
+/// <summary>
+/// The ingredients, and Plate as one more kind of item a player handles.
+/// </summary>
 public enum IngredientType
 {
-    /// <summary>
-    /// Ingredient names stand as given; Plate is listed alongside them as one more handleable kind.
-    /// </summary>
     Steak, Salade, Tomate, Patate, Poisson, Plate
 }

@@ -10,12 +10,12 @@ public class IngredientVisualMap
     public GameObject prefab;
 }
 
+/// <summary>
+/// Per-type position and rotation tweaks for placing the visual.
+/// </summary>
 [System.Serializable]
 public class IngredientVisualOffset
 {
-    /// <summary>
-    /// Per-type position and rotation tweaks for placing the visual.
-    /// </summary>
     public IngredientType type;
     public Vector3 offset;
     public Vector3 rotation;
