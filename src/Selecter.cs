@@ -1,4 +1,3 @@
-using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -16,7 +15,7 @@ public class Selecter : MonoBehaviour
     private RawImage image;
     void Start()
     {
-        control = FindAnyObjectByType(typeof(Control)).GetComponent<Control>();
+        control = FindAnyObjectByType<Control>();
         image = GetComponent<RawImage>();
     }
     void Update()

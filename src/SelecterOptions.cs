@@ -1,4 +1,3 @@
-using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
@@ -15,7 +14,7 @@ public class SelecterOptions : MonoBehaviour
     private RawImage image;
     void Start()
     {
-        control = FindAnyObjectByType(typeof(Control)).GetComponent<Control>();
+        control = FindAnyObjectByType<Control>();
         image = GetComponent<RawImage>();
     }
     /// <summary>
