@@ -24,7 +24,8 @@ public class Grab : NetworkBehaviour
     public GameObject saladePrefab; 
     private bool objectGrabForBalance = false;
     [Networked] public bool IsGrabbing { get; set; }
-    private bool hasProcessedThrowThisFrame = false;        private bool isThrowKeyHeld = false;
+    private bool hasProcessedThrowThisFrame = false;
+    private bool isThrowKeyHeld = false;
     private bool wasThrowKeyHeldLastTick = false;
     private bool justGrabbed = false;
     private float justGrabbedTimer = 0f;
