@@ -139,8 +139,6 @@ public class ClientRequestManager : MonoBehaviour
 
         if (tableScript != null)
         {
-            GameObject dishPrefab = dish;
-
             tableScript.ServedSound();
 
             // One plate serves every waiting client at the table, each scoring separately.
@@ -181,11 +179,11 @@ public class ClientRequestManager : MonoBehaviour
                 }
 
                 // Visual dynamique
-                if (clientScript.SpawnPositionPlat != null && dishPrefab != null)
+                if (clientScript.SpawnPositionPlat != null && dish != null)
                 {
                     // Each client gets a frozen, ungrabbable copy of the plate at their seat for
                     // eating.
-                    GameObject visual = Instantiate(dishPrefab, clientScript.SpawnPositionPlat.position, clientScript.SpawnPositionPlat.rotation);
+                    GameObject visual = Instantiate(dish, clientScript.SpawnPositionPlat.position, clientScript.SpawnPositionPlat.rotation);
                     visual.transform.SetParent(clientScript.SpawnPositionPlat);
 
                     Rigidbody rb = visual.GetComponent<Rigidbody>();
