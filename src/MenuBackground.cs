@@ -15,11 +15,11 @@ public class MenuBackground : MonoBehaviour
         SceneManager.activeSceneChanged += Check;
         DontDestroyOnLoad(this.gameObject);
     }
-    private void Check(Scene _1, Scene _2)
+    private void Check(Scene current, Scene next)
     {
         // Kept only while moving between the options and command menus; any other scene removes it
         // and unhooks the handler.
-        if (_2.name != "Options Menu" && _2.name != "Commands")
+        if (next.name != "Options Menu" && next.name != "Commands")
         {
             SceneManager.activeSceneChanged -= Check;
             Destroy(this.gameObject);
