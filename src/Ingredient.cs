@@ -25,26 +25,26 @@ public class Ingredient : NetworkBehaviour
                 }
             }
 
-            IngredientsManager ingredientManagerSteak = grabbedObj.GetComponent<IngredientsManager>();
+            IngredientsManager ingredientManager = grabbedObj.GetComponent<IngredientsManager>();
 
-            if (ingredientManagerSteak == null)
+            if (ingredientManager == null)
             {
                 return;
             }
 
             // Cuisson valide pour viande, poisson, patate en cuisson
             bool cuissonValide = planche.CompareTag("CaisseCuisson") &&
-                                 (ingredientManagerSteak.ingredientType == IngredientType.Steak ||
-                                  ingredientManagerSteak.ingredientType == IngredientType.Poisson ||
-                                  ingredientManagerSteak.ingredientType == IngredientType.Patate) &&
-                                 ingredientManagerSteak.isCut &&
-                                 !ingredientManagerSteak.isCooked;
+                                 (ingredientManager.ingredientType == IngredientType.Steak ||
+                                  ingredientManager.ingredientType == IngredientType.Poisson ||
+                                  ingredientManager.ingredientType == IngredientType.Patate) &&
+                                 ingredientManager.isCut &&
+                                 !ingredientManager.isCooked;
 
             // Cuisson valide pour patate en friture
             bool fritureValide = planche.CompareTag("CaisseFriture") &&
-                                 ingredientManagerSteak.ingredientType == IngredientType.Patate &&
-                                 ingredientManagerSteak.isCut &&
-                                 !ingredientManagerSteak.isCooked;
+                                 ingredientManager.ingredientType == IngredientType.Patate &&
+                                 ingredientManager.isCut &&
+                                 !ingredientManager.isCooked;
 
             // Only cut, uncooked ingredients cook: meat, fish and potato on "CaisseCuisson",
             // potato only on "CaisseFriture".
@@ -54,8 +54,8 @@ public class Ingredient : NetworkBehaviour
                 // spawn point.
                 grabbedObj.transform.SetParent(planche.transform, true);
 
-                Vector3 spawnPosPattie = spawnPosition.position;
-                grabbedObj.transform.position = spawnPosPattie;
+                Vector3 placePosition = spawnPosition.position;
+                grabbedObj.transform.position = placePosition;
                 grabbedObj.transform.rotation = Quaternion.identity;
 
                 NetworkTransform networkTransform = grabbedObj.GetComponent<NetworkTransform>();
@@ -76,37 +76,37 @@ public class Ingredient : NetworkBehaviour
                     rb.useGravity = false;
                 }
 
-                ingredientManagerSteak.NetworkedPosition = spawnPosPattie;
-                ingredientManagerSteak.NetworkedRotation = Quaternion.identity;
-                ingredientManagerSteak.CurrentTag = "PlacedItem";
-                ingredientManagerSteak.HeldByPlayer = PlayerRef.None;
+                ingredientManager.NetworkedPosition = placePosition;
+                ingredientManager.NetworkedRotation = Quaternion.identity;
+                ingredientManager.CurrentTag = "PlacedItem";
+                ingredientManager.HeldByPlayer = PlayerRef.None;
 
                 grabbedObj.tag = "PlacedItem";
 
                 // These RPCs accept only the state authority as source, so on other peers the
                 // local changes above are not broadcast.
-                RpcSyncPositionForAll(ingredientManagerSteak.Object.Id, spawnPosPattie, Quaternion.identity);
-                RpcSyncTag(ingredientManagerSteak.Object.Id, "PlacedItem");
-                RpcSyncHeldByPlayer(ingredientManagerSteak.Object.Id, PlayerRef.None);
+                RpcSyncPositionForAll(ingredientManager.Object.Id, placePosition, Quaternion.identity);
+                RpcSyncTag(ingredientManager.Object.Id, "PlacedItem");
+                RpcSyncHeldByPlayer(ingredientManager.Object.Id, PlayerRef.None);
 
                 // Set after the pose and tag are synced, before the timer starts.
-                ingredientManagerSteak.cookingZone = spawnPosition;
+                ingredientManager.cookingZone = spawnPosition;
 
                 CookTimer cookTimer = planche.GetComponent<CookTimer>();
 
                 if (cookTimer != null)
                 {
-                    cookTimer.ingredientManager = ingredientManagerSteak;
+                    cookTimer.ingredientManager = ingredientManager;
                 }
 
-                ingredientManagerSteak.StartTimer();
-                RpcSyncTimerActive(ingredientManagerSteak.Object.Id, true);
+                ingredientManager.StartTimer();
+                RpcSyncTimerActive(ingredientManager.Object.Id, true);
 
                 // After 1 second the pose is pushed again to correct any drift while the object
                 // settled.
                 if (HasStateAuthority)
                 {
-                    StartCoroutine(ForceRepositionAfterDelay(ingredientManagerSteak.Object.Id, spawnPosPattie, Quaternion.identity));
+                    StartCoroutine(ForceRepositionAfterDelay(ingredientManager.Object.Id, placePosition, Quaternion.identity));
                 }
             }
         }
