@@ -25,19 +25,19 @@ public class CookTimer : MonoBehaviour
 
     void Start()
     {
-        // S'assurer d√que les UI sont d√finies avant d'initialiser quoi que ce soit
+        // S'assurer que les UI sont définies avant d'initialiser quoi que ce soit
         if (cookIcon == null)
         {
             return;
         }
 
-        // Ajout du CanvasGroup pour g√rer le fondu de la cookIcon
+        // Ajout du CanvasGroup pour gérer le fondu de la cookIcon
         canvasGroup = cookIcon.GetComponent<CanvasGroup>();
         if (canvasGroup == null)
         {
             canvasGroup = cookIcon.gameObject.AddComponent<CanvasGroup>();
         }
-        canvasGroup.alpha = 0; // Initialement masqu
+        canvasGroup.alpha = 0; // Initialement masqué
         cookIcon.enabled = true;
 
         baseIconPosition = cookIcon.rectTransform.anchoredPosition;
@@ -56,13 +56,13 @@ public class CookTimer : MonoBehaviour
 
         string zone = gameObject.tag;
 
-        // Utilise la position r√seau si disponible.
+        // Utilise la position réseau si disponible.
         Vector3 vfxPosition = ingredientManager.NetworkedPosition;
         // The networked position is used only when within 0.1 of the local one; otherwise local
         // wins.
         if (Vector3.Distance(ingredientManager.NetworkedPosition, ingredientManager.transform.position) > 0.1f)
         {
-            // Si l‚Äô√cart est trop grand, on prend la position locale comme fallback
+            // Si l’écart est trop grand, on prend la position locale comme fallback
             vfxPosition = ingredientManager.transform.position;
         }
 
@@ -88,7 +88,7 @@ public class CookTimer : MonoBehaviour
             fireVFX.SetActive(false);
         }
 
-        // Valider que l'ingr√dient est en train de cuire ou frire
+        // Valider que l'ingrédient est en train de cuire ou frire
         if (ingredientManager.canBeCook)
         {
             // The ready icon is shown only on cooking or frying stations.
@@ -98,18 +98,18 @@ public class CookTimer : MonoBehaviour
                 float burnDuration = ingredientManager.burnDuration;
                 float cookDuration = ingredientManager.timerDuration;
 
-                // IcÙne orange quand l'ingrÈdient est prÍt ‡ Ítre retournÈ
+                // Icône orange quand l'ingrédient est prêt à être retourné
                 if (elapsedTime >= cookDuration && elapsedTime < burnDuration)
                 {
                     cookIcon.sprite = orangeReadySprite;
                     canvasGroup.alpha = 1;
                     animateFloat = true;
                 }
-                // IcÙne disparaÓt quand l'ingrÈdient commence ‡ brÁler
+                // Icône disparaît quand l'ingrédient commence à brûler
                 else if (elapsedTime >= burnDuration)
                 {
                     // Float is left on here, but the hidden icon makes it invisible.
-                    canvasGroup.alpha = 0; // Disparition immÈdiate
+                    canvasGroup.alpha = 0; // Disparition immédiate
                 }
                 else
                 {
@@ -119,12 +119,12 @@ public class CookTimer : MonoBehaviour
             }
             else
             {
-                canvasGroup.alpha = 0; // Si l'ingrÈdient n'est pas en cook
+                canvasGroup.alpha = 0; // Si l'ingrédient n'est pas en cook
             }
         }
         else
         {
-            canvasGroup.alpha = 0; // Si l'ingrÈdient ne peut pas cuire
+            canvasGroup.alpha = 0; // Si l'ingrédient ne peut pas cuire
         }
 
         // Appliquer l'animation de float au CookIcon
